@@ -1,0 +1,54 @@
+using System;
+using System.Collections.Generic;
+using DesignPatterns.Observer;
+
+namespace DesignPatterns
+{
+    internal class Subject : ISubject<IMyObserver>
+    {
+        private List<IMyObserver> observs = new List<IMyObserver>();
+
+        public void Attach(IMyObserver observer)
+        {
+            // Duplicates and null are accepted; a twice-attached observer is notified twice, and a
+            // null entry fails in Notify.
+            observs.Add(observer);
+        }
+
+        public void Detach(IMyObserver observer)
+        {
+            // Removes only the first matching entry.
+            observs.Remove(observer);
+        }
+
+        public void Notify()
+        {
+            // Attaching or detaching from inside Update changes the list mid-loop, so the
+            // enumerator throws InvalidOperationException.
+            foreach (var observer in observs)
+                observer.Update();
+        }
+    }
+
+    internal class MyObserver : IMyObserver
+    {
+        public void Update()
+        {
+            Console.WriteLine("Update called");
+        }
+    }
+
+    internal class ObserverTest
+    {
+        public static void Main()
+        {
+            var subject = new Subject();
+            var observer = new MyObserver();
+
+            subject.Attach(observer);
+            subject.Notify();
+
+            Console.ReadKey();
+        }
+    }
+}

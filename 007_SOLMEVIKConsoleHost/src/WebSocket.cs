@@ -1,0 +1,41 @@
+using IDS.WebSockets.Server;
+using System.Diagnostics;
+
+namespace SOLMEVIKConsoleHost
+{
+    class WebSocket
+    {
+        TraceSource tracer = new TraceSource("SOLMEVIKConsoleHost");
+
+        private WebSocketServer wssv = null;
+        private Monitoring monitoring = null;
+
+
+        public void StartWebSocket()
+        {
+            tracer.TraceInformation("WebSocket.StartWebSocket");
+
+            wssv = new WebSocketServer(4649);
+            wssv.AddWebSocketService<Monitoring>("/Monitoring");
+
+            wssv.Start();
+            if (wssv.IsListening)
+            {
+                tracer.TraceEvent(TraceEventType.Information, 0, "Listening on Port {0}, and providing WebSocket services:", wssv.Port);
+                foreach (var path in wssv.WebSocketServices.Paths)
+                    tracer.TraceEvent(TraceEventType.Information, 0, "- {0}", path);
+            }
+        }
+
+        public void StopWebSocket()
+        {
+            tracer.TraceInformation("WebSocket.StopWebSocket");
+
+            if (wssv != null)
+            {
+                wssv.Stop();
+                wssv = null;
+            }
+        }
+    }
+}

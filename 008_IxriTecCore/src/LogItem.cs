@@ -1,0 +1,54 @@
+using System;
+using System.Runtime.Serialization;
+
+namespace IxriTec.Core
+{
+    /// <summary>
+    /// One log entry. Wire names follow the property names, not the fields; for example, code is
+    /// sent as WorkCode. Renaming a property therefore changes the format.
+    /// </summary>
+    [DataContract]
+    public struct LogItem
+    {
+        private string idUser;
+        private int log;
+        private DateTime time;
+        private int code;
+        private bool access;
+
+        [DataMember]
+        public string IDUser
+        {
+            get { return this.idUser; }
+            set { this.idUser = value; }
+        }
+
+        [DataMember]
+        public int Log
+        {
+            get { return this.log; }
+            set { this.log = value; }
+        }
+
+        [DataMember]
+        public DateTime Time
+        {
+            get { return this.time; }
+            set { this.time = value; }
+        }
+
+        [DataMember]
+        public int WorkCode
+        {
+            get { return this.code; }
+            set { this.code = value; }
+        }
+
+        [DataMember]
+        public bool Access
+        {
+            get { return this.access; }
+            set { this.access = value; }
+        }
+    }
+}

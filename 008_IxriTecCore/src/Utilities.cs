@@ -1,0 +1,43 @@
+using System;
+using System.Text;
+using System.Net.NetworkInformation;
+
+namespace IxriTec.Core
+{
+    public class Utilities
+    {
+        /// <summary>
+        /// Returns true only for an ICMP Success reply within _timeout milliseconds. Any exception,
+        /// such as from a bad host or null input, also gives false.
+        /// </summary>
+        public static bool DoPing(String _ip, int _timeout)
+        {
+            try
+            {
+                Ping pingSender = new Ping();
+                PingOptions options = new PingOptions();
+
+                // Use the default Ttl value which is 128,
+                // but change the fragmentation behavior.
+                options.DontFragment = true;
+
+                // Create a buffer of 32 bytes of data to be transmitted.
+                string data = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
+                byte[] buffer = Encoding.ASCII.GetBytes(data);
+
+                PingReply reply;
+                // Sends the 32-byte buffer with DontFragment set.
+                reply = pingSender.Send(_ip, _timeout, buffer, options);
+
+                if (reply.Status == IPStatus.Success)
+                    return true;
+                
+                return false;
+            }
+            catch
+            {
+                return false;
+            }
+        }
+    }
+}
