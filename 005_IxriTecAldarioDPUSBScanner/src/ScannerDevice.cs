@@ -64,7 +64,7 @@ namespace IxriTec.Aldario.DP.USBScanner
                 return;
             }
 
-            if (mode == ScanMode.ENROLL) {
+            if (mode == ScanMode.Enrollment) {
                 // Clears samples left from an earlier enrolment so the new template is built only
                 // from this session's fingers.
                 enrollment.Clear();
@@ -140,7 +140,7 @@ namespace IxriTec.Aldario.DP.USBScanner
             DPFP.FeatureSet features = new FeatureSet(); // Fingerprint datas in order to create features
 
             // Mode is read from scannerState, so it reflects whatever StartScan last set.
-            if (scannerState.Mode == ScanMode.ENROLL)
+            if (scannerState.Mode == ScanMode.Enrollment)
             {
                 featureExtractor.CreateFeatureSet(Sample, DataPurpose.Enrollment, ref captureFeedback, ref features);
                 // Each sample feeds the same enrolment; the SDK needs several good samples before
@@ -180,7 +180,7 @@ namespace IxriTec.Aldario.DP.USBScanner
 
                     // SCAN keeps the feature set as the result template; any other non-enrol mode
                     // stores only a null user and no template.
-                    if (scannerState.Mode == ScanMode.SCAN)
+                    if (scannerState.Mode == ScanMode.Verification)
                         scannerState.StopWithSuccess(serializedTemplate);
                     else // SCAN_ONLY
                         scannerState.StopWithSuccessUser(null);

@@ -80,7 +80,7 @@ namespace IxriTec.Aldario.FENMETRO
 
         /// <summary>
         /// Returns null on any failure, with the error traced and stored in LastError; with no rows
-        /// it still returns one default schedule.
+        /// it returns an empty array.
         /// </summary>
         public Schedule[] GetAll()
         {
@@ -115,19 +115,22 @@ namespace IxriTec.Aldario.FENMETRO
                     {
                         if (idCurrS != -1)
                         {
+                            onlyDay.Times = listOfTimesSegment.ToArray();
                             ListOfDays.Add(onlyDay);
                             schedule.Days = ListOfDays.ToArray();
                             ListOfSchedule.Add(schedule);
+                            ListOfDays = new List<SchedulingDay>();
+                            listOfTimesSegment = new List<TimeSegment>();
                         }
                         schedule.ID = int.Parse(dr["id"].ToString());
                         schedule.Name = dr["name"].ToString();
 
                         idCurrS = schedule.ID;
+                        idCurrSD = -1;
 
                     }
 
-                    // Days are grouped by day number, so two schedules that meet with the same day
-                    // number are merged into one group.
+                    // Days are grouped by day number within a schedule.
                     if (idCurrSD != int.Parse(dr["day"].ToString()))
                     {
                         if (idCurrSD != -1)
@@ -146,9 +149,13 @@ namespace IxriTec.Aldario.FENMETRO
 
                 }
 
-                ListOfDays.Add(onlyDay);
-                schedule.Days = ListOfDays.ToArray();
-                ListOfSchedule.Add(schedule);
+                if (idCurrS != -1)
+                {
+                    onlyDay.Times = listOfTimesSegment.ToArray();
+                    ListOfDays.Add(onlyDay);
+                    schedule.Days = ListOfDays.ToArray();
+                    ListOfSchedule.Add(schedule);
+                }
                 dr.Close();
 
             }
@@ -165,7 +172,7 @@ namespace IxriTec.Aldario.FENMETRO
         }
 
         /// <summary>
-        /// Row ids are taken as the current maximum of each table and then incremented per segment,
+        /// Row ids start after the current maximum of each table and are incremented per segment,
         /// so every segment gets its own time_segment, scheduling_day and schedule row.
         /// </summary>
         public bool Create(Schedule _schedule)
@@ -190,7 +197,7 @@ namespace IxriTec.Aldario.FENMETRO
                     // MAX over an empty table returns NULL, whose text is empty, so numbering then
                     // starts at 0.
                     if (newId.ToString() != "")
-                        idSD = int.Parse(newId.ToString());
+                        idSD = int.Parse(newId.ToString()) + 1;
                     else
                         idSD = 0;
                 }
@@ -202,7 +209,7 @@ namespace IxriTec.Aldario.FENMETRO
                         cmd.CommandText = string.Format("SELECT MAX(id) FROM time_segment");
                         object newId = cmd.ExecuteScalar();
                         if (newId.ToString() != "")
-                            idTS = int.Parse(cmd.ExecuteScalar().ToString());
+                            idTS = int.Parse(cmd.ExecuteScalar().ToString()) + 1;
                         else
                             idTS = 0;
                     }

@@ -46,13 +46,13 @@ namespace IxriTec.Aldario.FENMETRO
             }
 
             Event e = new Event();
-            // enabled and relay are cast straight to bool here, while GetAll reads them as Int64
-            // compared with 0; a row stored through CreateOrUpdate holds 1 or 0.
-            e.enabled = (bool)rd.GetValue(0);
+            // enabled and relay are stored by CreateOrUpdate as 1 or 0, read back as Int64 and
+            // converted, as GetAll does.
+            e.enabled = Convert.ToBoolean(rd.GetValue(0));
             // GetString is used without an IsDBNull check, unlike GetAll, so a row with a NULL
             // message is not turned into an empty string here.
             e.message = rd.GetString(1);
-            e.relay = (bool)rd.GetValue(2);
+            e.relay = Convert.ToBoolean(rd.GetValue(2));
             rd.Close();
 
             return e;

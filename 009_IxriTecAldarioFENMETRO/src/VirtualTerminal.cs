@@ -44,9 +44,14 @@ public class VirtualTerminal : IVT, ILoggerDevice
             // The Write grant for Builtin Users is added to the parent of "Data" (the "calraRix"
             // folder), not to "Data" itself. It happens only when the folder is first created
             // here.
-            DirectorySecurity ds = Directory.GetAccessControl(Path.GetDirectoryName(path));
-            ds.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Write, AccessControlType.Allow));
-            Directory.SetAccessControl(Path.GetDirectoryName(path), ds);
+            // Windows permission step: skipped where the platform has no access control lists.
+            try
+            {
+                DirectorySecurity ds = Directory.GetAccessControl(Path.GetDirectoryName(path));
+                ds.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Write, AccessControlType.Allow));
+                Directory.SetAccessControl(Path.GetDirectoryName(path), ds);
+            }
+            catch (PlatformNotSupportedException) { }
         }
         path = Path.Combine(path, "vt.db");
 
@@ -74,9 +79,13 @@ public class VirtualTerminal : IVT, ILoggerDevice
                     throw new Exception("Error while executing creation database schema script");
                 // Lets Builtin Users write the database file, so accounts other than the creator
                 // can update the settings.
-                FileSecurity f = File.GetAccessControl(path);
-                f.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Write, AccessControlType.Allow));
-                File.SetAccessControl(path, f);
+                try
+                {
+                    FileSecurity f = File.GetAccessControl(path);
+                    f.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Write, AccessControlType.Allow));
+                    File.SetAccessControl(path, f);
+                }
+                catch (PlatformNotSupportedException) { }
             }
         }
         catch (Exception err)

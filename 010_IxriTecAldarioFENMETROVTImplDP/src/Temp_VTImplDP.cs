@@ -80,9 +80,9 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.DP
 
     public DP_StoreDevice(SQLiteConnection newConn, VTInfo newInfo)
     {
-      // Templates are stored in the Amplified format; the matcher below reads them through this
+      // Templates are stored in the DP format; the matcher below reads them through this
       // same store.
-      this.storeDevice = new VT_StoreDevice(newConn, FingerprintFormat.Amplified);
+      this.storeDevice = new VT_StoreDevice(newConn, FingerprintFormat.DP);
       // Matching runs in memory against templates read from the store, not on the reader hardware.
       this.storeMatcher = new VT_StoreMatcher(this.storeDevice, new Aldario.DP.USBScanner.DP_MatcherOnMemory());
     }

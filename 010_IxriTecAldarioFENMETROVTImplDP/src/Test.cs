@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Data.SQLite;
 
 using IxriTec.Core;
@@ -23,7 +24,9 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.DP
       VTInfo lvinfo;
       try
       {
-        conn = new SQLiteConnection("Data Source=H:\\Documents and Settings\\devuser\\My Documents\\Projects\\lab\\IxriTec2\\Manufacturers\\FENMETRO\\VTImplZK\\bin\\Debug\\vt.db3;");
+        // The virtual terminal's own database, as its first start created it.
+        conn = new SQLiteConnection(string.Format("Data Source={0};FailIfMissing=True;", Path.Combine(
+          Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "calraRix\\Data", "vt.db")));
         conn.Open();
         lvinfo = new VTInfo();
         lvinfo.driver = "dp";
@@ -46,7 +49,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.DP
       // second Release before the wait consumes it would throw SemaphoreFullException.
       semCaptured = new System.Threading.Semaphore(0, 1);
       lvtImpl.Scanned += new ScanEventHandler(ScanDevice_Scanned);
-      lvtImpl.StartScan(ScanMode.Full);
+      lvtImpl.StartScan(ScanMode.Verification);
       // Blocks with no timeout, so the test hangs if no finger is scanned.
       semCaptured.WaitOne();
       string ltemplate = lvtImpl.GetLastTemplate();
