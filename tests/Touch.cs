@@ -20,6 +20,9 @@ namespace Tests
 
         public static void Fresh(bool connected = true)
         {
+            // Mono's WCF client leaves an ambient transaction on the thread, and a SQLite
+            // connection opened there would enlist in it.
+            System.Transactions.Transaction.Current = null;
             if (File.Exists(DbPath)) File.Delete(DbPath);
             if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
             if (connected) Directory.CreateDirectory(Dir);

@@ -1,5 +1,5 @@
-using IDS.WebSockets.Server;
-using IDS.WebSockets;
+using WebSocketSharp.Server;
+using WebSocketSharp;
 
 namespace SOLMEVIKConsoleHost
 {

@@ -1,4 +1,4 @@
-using IDS.WebSockets.Server;
+using WebSocketSharp.Server;
 using System.Diagnostics;
 
 namespace SOLMEVIKConsoleHost

@@ -86,7 +86,11 @@ namespace DalbeNix
         {
             // Start is a no-op unless the thread has never been started.
             if (this.thread.ThreadState == System.Threading.ThreadState.Unstarted)
+            {
+                // A worker: it does not keep the process alive once its host has stopped.
+                this.thread.IsBackground = true;
                 this.thread.Start();
+            }
         }
 
         /// <summary>

@@ -86,7 +86,11 @@ namespace DalbeNix
             // A second Start, or a Start after Stop, is ignored because the thread is no longer
             // Unstarted.
             if(this.thread.ThreadState == System.Threading.ThreadState.Unstarted)
+            {
+                // A worker: it does not keep the process alive once its host has stopped.
+                this.thread.IsBackground = true;
                 this.thread.Start();
+            }
         }
 
         /// <summary>

@@ -87,7 +87,11 @@ namespace DalbeNix
             // A Thread can be started only once, so repeated Start calls, or calls after it has
             // finished, do nothing.
             if(this.thread.ThreadState == System.Threading.ThreadState.Unstarted)
+            {
+                // A worker: it does not keep the process alive once its host has stopped.
+                this.thread.IsBackground = true;
                 this.thread.Start();
+            }
         }
 
         /// <summary>

@@ -188,14 +188,18 @@ namespace DalbeNix
 
 					connection.Close();
 
-					FileSecurity fileSecurity = File.GetAccessControl(fileName);
-					fileSecurity.AddAccessRule(
-						new FileSystemAccessRule(
-							new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
-							FileSystemRights.Write,
-							AccessControlType.Allow));
+					try
+					{
+						FileSecurity fileSecurity = File.GetAccessControl(fileName);
+						fileSecurity.AddAccessRule(
+							new FileSystemAccessRule(
+								new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
+								FileSystemRights.Write,
+								AccessControlType.Allow));
 
-					File.SetAccessControl(fileName, fileSecurity);
+						File.SetAccessControl(fileName, fileSecurity);
+					}
+					catch (PlatformNotSupportedException) { }
 				}
 
 				connection = new SQLiteConnection("Version=3;New=False;Compress=False;Data Source=" + fileName);
@@ -746,14 +750,19 @@ namespace DalbeNix
 			if(Directory.Exists(dataPath)==false)
 			{ 
 				Directory.CreateDirectory(dataPath);
-				DirectorySecurity folderSecurity = Directory.GetAccessControl(Path.GetDirectoryName(dataPath));
-				folderSecurity.AddAccessRule(
-					new FileSystemAccessRule(
-						new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
-						FileSystemRights.Write,
-						AccessControlType.Allow));
+				// Windows permission step: skipped where the platform has no access control lists.
+				try
+				{
+					DirectorySecurity folderSecurity = Directory.GetAccessControl(Path.GetDirectoryName(dataPath));
+					folderSecurity.AddAccessRule(
+						new FileSystemAccessRule(
+							new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
+							FileSystemRights.Write,
+							AccessControlType.Allow));
 
-				Directory.SetAccessControl(Path.GetDirectoryName(dataPath), folderSecurity);
+					Directory.SetAccessControl(Path.GetDirectoryName(dataPath), folderSecurity);
+				}
+				catch (PlatformNotSupportedException) { }
 			}
 			
 
@@ -928,7 +937,7 @@ namespace DalbeNix
 					
 
                 
-				_scanner.StartScan(ScanMode.Scan);
+				_scanner.StartScan(ScanMode.Verification);
                 return true;
             }
             catch (Exception e)
@@ -962,7 +971,7 @@ namespace DalbeNix
 						if (item is VirtualTerminal)
 						{
 							if (!(item as VirtualTerminal).IsRunning())
-								(item as VirtualTerminal).StartScan(ScanMode.Scan);
+								(item as VirtualTerminal).StartScan(ScanMode.Verification);
 						}
 					}
 
@@ -1012,7 +1021,7 @@ namespace DalbeNix
 			if (rtNotifScans.Count > 0)
 			{
 			if (_userId == null || _userId == "") return;
-					if (scanner.GetMode() != ScanMode.Scan) return;
+					if (scanner.GetMode() != ScanMode.Verification) return;
                 tracer.TraceInformation("WebServant.OnScannedRealtime: Recovering realtime info...");
 				RealtimeInfo _rtInfo = null;
                 if (scanner != null)
@@ -1027,7 +1036,7 @@ namespace DalbeNix
                     if (!scanner.IsRunning())
                     {
                         tracer.TraceInformation("WebServant.OnScannedRealtime: Restarting scanning...");
-                        scanner.StartScan(ScanMode.Scan);
+                        scanner.StartScan(ScanMode.Verification);
                     }
                 }
             }
@@ -1077,7 +1086,7 @@ namespace DalbeNix
 							if (!scanner.IsRunning())
 							{
 								tracer.TraceInformation("WebServant.OnScannedIncidenciesRealtime: Restarting scanning...");
-								scanner.StartScan(ScanMode.Scan);
+								scanner.StartScan(ScanMode.Verification);
 							}
 						}
 					}
@@ -1390,7 +1399,7 @@ namespace DalbeNix
             try
             {
                 tracer.TraceInformation("Scan(device={0}): Calling...", _device.ID);
-                GetValidDevice<IScannerDevice>(_device.ID).StartScan(ScanMode.Scan);
+                GetValidDevice<IScannerDevice>(_device.ID).StartScan(ScanMode.Verification);
             }
             catch (Exception e)
             {
@@ -1406,7 +1415,7 @@ namespace DalbeNix
                 tracer.TraceInformation("ScanForEnrollment(device={0}): Calling...", _device.ID);
                 GetValidDevice<IScannerDevice>(_device.ID).CancelScan();
                 Thread.Sleep(1000);
-                GetValidDevice<IScannerDevice>(_device.ID).StartScan(ScanMode.Enroll);
+                GetValidDevice<IScannerDevice>(_device.ID).StartScan(ScanMode.Enrollment);
             }
             catch (Exception e)
             {
@@ -1437,32 +1446,32 @@ namespace DalbeNix
                 IScannerDevice _scanner = GetValidDevice<IScannerDevice>(_device.ID);
                 switch (_scanner.GetLastResult())
                 {
-                    case ScanResult.Waiting:
+                    case ScanResult.None:
                         if (_scanner.IsRunning())
                         {
-                            if (_scanner.GetMode() == ScanMode.Scan) return 1;
+                            if (_scanner.GetMode() == ScanMode.Verification) return 1;
                             return 100;
                         }
                         return -1;
-                    case ScanResult.Identified:
-                        if (_scanner.GetMode() == ScanMode.Scan) return 0;
+                    case ScanResult.Success:
+                        if (_scanner.GetMode() == ScanMode.Verification) return 0;
                         return 11;
-                    case ScanResult.FirstScan:
-                        if (_scanner.GetMode() == ScanMode.Enroll) return 101;
+                    case ScanResult.Enroll1:
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return 101;
                         return -1;
-                    case ScanResult.SecondScan:
-                        if (_scanner.GetMode() == ScanMode.Enroll) return 102;
+                    case ScanResult.Enroll2:
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return 102;
                         return -1;
-                    case ScanResult.ThirdScan:
-                        if (_scanner.GetMode() == ScanMode.Enroll) return 103;
+                    case ScanResult.Enroll3:
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return 103;
                         return -1;
-                    case ScanResult.Enrolled:
-                        if (_scanner.GetMode() == ScanMode.Enroll) return 200;
+                    case ScanResult.SaveAndContinue:
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return 200;
                         return -1;
-                    case ScanResult.EnrollFailed:
-                        if (_scanner.GetMode() == ScanMode.Enroll) return 201;
+                    case ScanResult.SaveAndContinue1:
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return 201;
                         return -1;
-                    case ScanResult.NotIdentified:
+                    case ScanResult.Identify:
                         if (_scanner.GetMode() == ScanMode.Identify) return 12;
                         return -1;
                     default:

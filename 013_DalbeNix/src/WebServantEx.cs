@@ -71,22 +71,22 @@ namespace DalbeNix
             {
                 switch (scanner.GetMode())
                 {
-                    case ScanMode.Verify:
+                    case ScanMode.Verification:
                         tracer.TraceInformation("ProcessScanNotification: Invalid scanning. Notifying...");
                         // A null user ID tells clients that the verify attempt matched no one.
                         this.Notify(Notification.Identification, null);
 
                         tracer.TraceInformation("ProcessScanNotification: ... and restarting verification scanning...");
-                        scanner.StartScan(ScanMode.Verify);
+                        scanner.StartScan(ScanMode.Verification);
 
                         break;
 
-                    case ScanMode.Enroll:
+                    case ScanMode.Enrollment:
                         tracer.TraceInformation("ProcessScanNotification: Enrolling progress. Notifying...");
                         this.Notify(Notification.EnrollProgress, null);
                         break;
 
-                    case ScanMode.Verify_for_enroll:
+                    case ScanMode.Identify:
                         tracer.TraceInformation("ProcessScanNotification: Enrolling progress. Notifying...");
                         this.Notify(Notification.UserSucces, userId);
                         break;
@@ -96,7 +96,7 @@ namespace DalbeNix
             {
                 switch (scanner.GetMode())
                 {
-                    case ScanMode.Verify:
+                    case ScanMode.Verification:
                         if (scanner.GetLastResult() == ScanResult.Success)
                         {
                             tracer.TraceInformation("ProcessScanNotification: Recovering last template...");
@@ -115,7 +115,7 @@ namespace DalbeNix
                                     tracer.TraceInformation("ProcessScanNotification: userID={0}, notifying client...", newUserId);
                                     this.Notify(Notification.Identification, newUserId);
 
-                                    scanner.StartScan(ScanMode.Verify);
+                                    scanner.StartScan(ScanMode.Verification);
                                 }
                                 else
                                     tracer.TraceInformation("ProcessScanNotification: Device does not implement IMatcherUsingDevice.");
@@ -125,7 +125,7 @@ namespace DalbeNix
                         tracer.TraceInformation("ProcessScanNotification: Restarting verification scanning...");
                         break;
 
-                    case ScanMode.Enroll:
+                    case ScanMode.Enrollment:
                         tracer.TraceInformation("ProcessScanNotification: Enrolling success. Notifying...");
                         this.Notify(Notification.EnrollSuccess, scanner.GetLastTemplate());
 
@@ -133,11 +133,11 @@ namespace DalbeNix
                         // Waits 2000 ms after sending the enrolment template before returning the
                         // scanner to verify mode.
                         System.Threading.Thread.Sleep(2000);
-                        scanner.StartScan(ScanMode.Verify);
+                        scanner.StartScan(ScanMode.Verification);
 
                         break;
 
-                    case ScanMode.Verify_for_enroll:
+                    case ScanMode.Identify:
                         tracer.TraceInformation("ProcessScanNotification: Enrolling progress. Notifying...");
                         this.Notify(Notification.UserSucces, userId);
                         break;

@@ -62,7 +62,7 @@ namespace DalbeNix
         {
             tracer.TraceInformation("WebServantMicro.ProcessScanNotification: Scanner isRunning={0}, mode={1}...", scanner.IsRunning(), scanner.GetMode());
 
-            if (scanner.GetMode() != ScanMode.Verify)
+            if (scanner.GetMode() != ScanMode.Verification)
             {
                 tracer.TraceInformation("WebServantMicro.ProcessScanNotification: Useless scanning mode. Ignoring notification...");
                 return;
@@ -71,7 +71,7 @@ namespace DalbeNix
             if (scanner.IsRunning())
             {
                 tracer.TraceInformation("WebServantMicro.ProcessScanNotification: Invalid scanning. Restarting verification scanning...");
-                scanner.StartScan(ScanMode.Verify);
+                scanner.StartScan(ScanMode.Verification);
                 return;
             }
 
@@ -88,7 +88,7 @@ namespace DalbeNix
             }
 
             tracer.TraceInformation("WebServantMicro.ProcessScanNotification: Restarting verification scanning...");
-            scanner.StartScan(ScanMode.Verify);
+            scanner.StartScan(ScanMode.Verification);
         }
 
 
@@ -107,19 +107,19 @@ namespace DalbeNix
                 if (isInited)
                     return false;
 
-                this.AttachFor(Notification.Identification);
+                this.AttachFor(new[] { Notification.Identification });
 
                 if (device == null)
                 {
-                    // Uses the fixed connection string "driver=vt", so every micro session shares
+                    // Uses the fixed connection string "driver=vtlite", so every micro session shares
                     // one cached device through the static map.
-                    device = this.GetValidDevice<IScannerDevice>("driver=vt");
+                    device = this.GetValidDevice<IScannerDevice>("driver=vtlite");
                     // The handler is subscribed on the inherited WebServant scan thread, in
                     // addition to any handler OnNewDevice attached when the device was created.
                     device.Scanned += new ScanEventHandler(WebServant.scanNotifThread.Notify);
                 }
 
-                device.StartScan(ScanMode.Verify);
+                device.StartScan(ScanMode.Verification);
 
                 isInited = true;
 

@@ -1,5 +1,5 @@
-using IDS.WebSockets;
-using IDS.WebSockets.Server;
+using WebSocketSharp;
+using WebSocketSharp.Server;
 using System.Net.Security;
 using System.Net.Sockets;
 using System.Security.Cryptography.X509Certificates;

@@ -5,8 +5,6 @@ using System.ServiceModel;
 using System.Net;
 
 using DalbeNix;
-using DalbeNix.DataAccessLayer;
-using DalbeNix.ServiceUtilities;
 using SOLMEVIKWindowsService.Properties;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;

@@ -3,8 +3,6 @@ using System.Diagnostics;
 using System.ServiceProcess;
 
 using DalbeNix;
-using DalbeNix.DataAccessLayer;
-using DalbeNix.ServiceUtilities;
 
 namespace SOLMEVIKWindowsService
 {

@@ -1,5 +1,5 @@
-using IDS.WebSockets;
-using IDS.WebSockets.Server;
+using WebSocketSharp;
+using WebSocketSharp.Server;
 using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Net.Security;
