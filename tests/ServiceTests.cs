@@ -164,12 +164,18 @@ namespace Tests
             {
                 Environment.SetEnvironmentVariable("DISPLAY", ":42");
                 var second = Host.Run("mono", Host.ConsoleHost);
-                var ok = Process.Start("xdotool", "search --sync --name SOLMEVIKConsoleHost windowfocus --sync key Return");
-                Assert.True(ok.WaitForExit(30000));
-                Assert.True(second.WaitForExit(30000));
+                // Its message box, captioned SOLMEVIKConsoleHost, is answered with Return.
+                bool answered = false;
+                for (int i = 0; i < 60 && !second.WaitForExit(500); i++)
+                {
+                    var xdotool = Process.Start("xdotool", "search --name ^SOLMEVIKConsoleHost$ windowfocus --sync key Return");
+                    xdotool.WaitForExit();
+                    answered |= xdotool.ExitCode == 0;
+                }
+                Assert.True(answered && second.HasExited);
                 Assert.Equal(1, second.ExitCode);
             }
-            finally { display.Kill(); }
+            finally { Process.Start("kill", display.Id.ToString()).WaitForExit(); display.WaitForExit(); }
         }
     }
 }
