@@ -24,6 +24,8 @@ namespace Tests
             // connection opened there would enlist in it.
             System.Transactions.Transaction.Current = null;
             if (File.Exists(DbPath)) File.Delete(DbPath);
+            string rtPath = Path.Combine(Path.GetDirectoryName(DbPath), "rt.db");
+            if (File.Exists(rtPath)) File.Delete(rtPath);
             if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
             if (connected) Directory.CreateDirectory(Dir);
             Environment.SetEnvironmentVariable("STUB_TOUCH_DIR", Dir);

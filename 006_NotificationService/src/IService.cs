@@ -5,7 +5,7 @@ namespace NotificationService
   /// <summary>
   /// The operation contract for notification service: consists in attach to notifications and dettach from when not required anymore
   /// </summary>
-  [ServiceContract]
+  [ServiceContract(Name = "IServiceOf_Notification")]
   public interface IService<NotificationType>
   {
     /// <summary>

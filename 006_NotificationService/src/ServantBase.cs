@@ -324,9 +324,10 @@ namespace NotificationService
     /// <returns>the corresponding link represntation; null, if not found</returns>
     protected ClientInfo GetClientInfo(IContextChannel channel)
     {
-      // The match is by reference on the channel object, so a client that reconnects on a new
+      // The match is by reference on the channel object, or by its session, because Mono hands
+      // every call of a session a channel object of its own. A client that reconnects on a new
       // channel is treated as a new client.
-      return clients.Find(ci => ci.Channel == channel);
+      return clients.Find(ci => ci.Channel == channel || (channel.SessionId != null && ci.Channel.SessionId == channel.SessionId));
     }
 
     /// <summary>
