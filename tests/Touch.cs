@@ -20,9 +20,7 @@ namespace Tests
 
         public static void Fresh(bool connected = true)
         {
-            // Mono's WCF client leaves an ambient transaction on the thread, and a SQLite
-            // connection opened there would enlist in it.
-            System.Transactions.Transaction.Current = null;
+            NoAmbientTransaction();
             if (File.Exists(DbPath)) File.Delete(DbPath);
             string rtPath = Path.Combine(Path.GetDirectoryName(DbPath), "rt.db");
             if (File.Exists(rtPath)) File.Delete(rtPath);
@@ -54,8 +52,18 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Mono's WCF client leaves an ambient transaction on the thread, and a SQLite connection
+        /// opened there would enlist in it.
+        /// </summary>
+        public static void NoAmbientTransaction()
+        {
+            System.Transactions.Transaction.Current = null;
+        }
+
         public static SQLiteConnection Db()
         {
+            NoAmbientTransaction();
             var conn = new SQLiteConnection("Data Source=" + DbPath + ";");
             conn.Open();
             return conn;

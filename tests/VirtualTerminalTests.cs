@@ -50,6 +50,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AProxyToAStoppedHostFallsThroughToTheNextDriver()
+        {
+            vt.Dispose();
+            ProxyTests.UseProxy();
+            using (vt = new VirtualTerminal())
+                Assert.True(vt.IsAlive());
+            using (var conn = Touch.Db())
+                Assert.Equal("dp", new VTInfoCtrl(conn).Get(0).driver);
+        }
+
+        [Fact]
         public void UsersAndFingerprints()
         {
             vt.CreateUser(NewUser("1", "Ann"), Fingers("ann-thumb", "ann-index"));

@@ -142,8 +142,8 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Proxy
 
 		public void StartScan(ScanMode mode)
 		{
-			// Every mode other than VERIFY starts an enrolment scan.
-			if (mode == ScanMode.VERIFY)
+			// Every mode other than Verification starts an enrolment scan.
+			if (mode == ScanMode.Verification)
 				webServiceClient.Scan(remoteDevice);
 			else
 				webServiceClient.ScanForEnrollment(remoteDevice);
@@ -410,7 +410,17 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Proxy
 			if (disposed) return;
 
 			if (webServiceClient != null)
-				webServiceClient.Close();
+			{
+				// Mono never completes the close of a duplex net.tcp session, and waits for it only
+				// as long as it is told: the binding's close timeout is passed on, and when it runs
+				// out the channel is aborted instead.
+				try
+				{
+					webServiceClient.InnerChannel.Close(webServiceClient.Endpoint.Binding.CloseTimeout);
+					webServiceClient.Close();
+				}
+				catch (TimeoutException) { webServiceClient.Abort(); }
+			}
 			disposed = true;
 			GC.SuppressFinalize(this);
 		}
