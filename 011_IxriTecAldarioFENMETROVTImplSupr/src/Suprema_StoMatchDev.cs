@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Data.SQLite;
 
 using IxriTec.Core;
+using IxriTec.Aldario.FENMETRO.VTCore;
 
 using SUPREMA = Suprema;
 
@@ -413,7 +414,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 
 
 	/// <summary>
-	/// Keeps users in the VT database and an in-memory copy of their ISO 19794-2 2005 templates for
+	/// Keeps users in the VT database and an in-memory copy of their SupremaUFS templates for
 	/// matching. Writes made here pause the change notifier so they are not applied twice. Changes
 	/// made elsewhere arrive through Update.
 	/// </summary>
@@ -515,7 +516,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 		VT_DBChangesNotifier dbChangesNotifier;
 
 		public Suprema_StoMatchDev_VTDB(SQLiteConnection conn) {
-			vtStore = new VT_StoreDevice(conn, FingerprintFormat.ISO_19794_2_2005);
+			vtStore = new VT_StoreDevice(conn, FingerprintFormat.SupremaUFS);
 			arrTemplates = new TemplateArray();
 			matcher = new SUPREMA.UFMatcher();
 			dbChangesNotifier = new VT_DBChangesNotifier(conn);
@@ -661,13 +662,13 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 		}
 
 		/// <summary>
-		/// Only ISO_19794_2_2005 changes affect memory. An insert adds only the changed finger.
+		/// Only SupremaUFS changes affect memory. An insert adds only the changed finger.
 		/// Update and delete reload all of the user's templates, because TemplateArray removes by
 		/// user only. Other change types are ignored.
 		/// </summary>
 		void DesignPatterns.Observer.IObserver.Update() {
 			var changeInfo = dbChangesNotifier.LastFPChange;
-			if (changeInfo.Format != FingerprintFormat.ISO_19794_2_2005.ToString()) return;
+			if (changeInfo.Format != FingerprintFormat.SupremaUFS.ToString()) return;
 			switch (changeInfo.ChangeType) {
 				case "insert":
 					var fp = vtStore.GetUserFingerprint(changeInfo.UserID, changeInfo.Finger);

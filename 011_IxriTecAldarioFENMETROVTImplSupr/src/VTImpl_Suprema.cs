@@ -21,7 +21,8 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 				conn = newConn;
 				info = newInfo;
 				CompleteConfiguration();
-				loggerDevice = new VT_LoggerDevice(conn, info);
+				// The base creates the logger and the display, and subscribes to the scanner.
+				base.ConfigureBase(newConn, newInfo);
 				tracer.TraceInformation("VTImplSuprema.Configure: End configuring");
 				return true;
 			} catch (Exception e) {
