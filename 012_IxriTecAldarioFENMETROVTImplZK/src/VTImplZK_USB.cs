@@ -1,5 +1,3 @@
-using DP.Factory.Attributes;
-using DP.Singletons;
 using System;
 using System.Data.SQLite;
 using System.Diagnostics;

@@ -31,9 +31,9 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
             // captures are counted by this instance.
             total_enroll = engine.EnrollCount;
             scannerState = new ScannerState();
-            // A new device starts in ENROLL_NO_USER_ID mode, where one good capture finishes the
+            // A new device starts in Verification mode, where one good capture finishes the
             // scan.
-            scannerState.Start(ScanMode.ENROLL_NO_USER_ID);
+            scannerState.Start(ScanMode.Verification);
         }
 
         ~ZK_ScanDevice()
@@ -46,7 +46,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
             //ATemplate - Fingerprint Template
 
             //Update models
-            if (scannerState.Mode == ScanMode.ENROLL)
+            if (scannerState.Mode == ScanMode.Enrollment)
             {
                 if (ActionResult)
                 {
@@ -61,7 +61,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
                 else
                     scannerState.StopWithError();
             }
-            else if (scannerState.Mode == ScanMode.ENROLL_NO_USER_ID)
+            else if (scannerState.Mode == ScanMode.Verification)
             {
                 // If ATemplate is not a byte[], the cast yields null and the success carries no
                 // template.

@@ -37,7 +37,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         public ZK_StoMatchDev_VTDB(SQLiteConnection conn, ZKFPEngX engine)
         {
             zkDatabse = new ZK_Database(engine);
-            vtStore = new VT_StoreDevice(conn, FingerprintFormat.ANSI378_CBEFF);
+            vtStore = new VT_StoreDevice(conn, FingerprintFormat.ZK);
             // The maps must exist before Synchronize fills them.
             this.dicUserIDByTempID = new Dictionary<int, string>();
             this.dicTempIDsByUserID = new Dictionary<string, List<int>>();
@@ -350,8 +350,8 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         void IObserver.Update()
         {
             VT_DBChangeInfo lastChange = dbChangesNotifier.LastFPChange;
-            // Only changes in the ANSI378_CBEFF format used by this store are applied.
-            if (lastChange.Format != FingerprintFormat.ANSI378_CBEFF.ToString())
+            // Only changes in the ZK format used by this store are applied.
+            if (lastChange.Format != FingerprintFormat.ZK.ToString())
                 return;//Is not compatible with ZK format
             switch (lastChange.ChangeType)
             {

@@ -17,7 +17,7 @@ namespace IxriTec.Aldario.FENMETRO.Properties {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("<?xml version=\"1.0\" encoding=\"utf-16\"?>\r\n<ArrayOfString xmlns:xsi=\"http://www.w3.o" +
             "rg/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">\r\n  <s" +
-            "tring>IxriTecAldario_FENMETRO_VTImplDP.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplSuprema.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplProxy.dll</string>\r\n</ArrayOfString>")]
+            "tring>IxriTecAldario_FENMETRO_VTImplDP.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplSuprema.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplZK.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplProxy.dll</string>\r\n</ArrayOfString>")]
         public global::System.Collections.Specialized.StringCollection VTDrivers {
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["VTDrivers"]));
@@ -28,7 +28,7 @@ namespace IxriTec.Aldario.FENMETRO.Properties {
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("<?xml version=\"1.0\" encoding=\"utf-16\"?>\r\n<ArrayOfString xmlns:xsi=\"http://www.w3.o" +
             "rg/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">\r\n  <s" +
-            "tring>IxriTecAldario_FENMETRO_VTImplDP.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplSuprema.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplProxy.dll</string>\r\n</ArrayOfString>")]
+            "tring>IxriTecAldario_FENMETRO_VTImplDP.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplSuprema.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplZK.dll</string>\r\n  <string>IxriTecAldario_FENMETRO_VTImplProxy.dll</string>\r\n</ArrayOfString>")]
         public global::System.Collections.Specialized.StringCollection Drivers {
             get {
                 return ((global::System.Collections.Specialized.StringCollection)(this["Drivers"]));
