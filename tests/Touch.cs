@@ -21,9 +21,11 @@ namespace Tests
         public static void Fresh(bool connected = true)
         {
             NoAmbientTransaction();
-            if (File.Exists(DbPath)) File.Delete(DbPath);
-            string rtPath = Path.Combine(Path.GetDirectoryName(DbPath), "rt.db");
-            if (File.Exists(rtPath)) File.Delete(rtPath);
+            // With their journals, which a killed host may leave behind.
+            string data = Path.GetDirectoryName(DbPath);
+            if (Directory.Exists(data))
+                foreach (var db in Directory.GetFiles(data, "*.db*"))
+                    File.Delete(db);
             if (Directory.Exists(Dir)) Directory.Delete(Dir, true);
             if (connected) Directory.CreateDirectory(Dir);
             Environment.SetEnvironmentVariable("STUB_TOUCH_DIR", Dir);

@@ -13,7 +13,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
     /// <summary>
     /// Represents a VT store device based on a VT database
     /// </summary>
-    public class ZK_StoMatchDev_VTDB : IStoreDevice, IMatcherUsingDevice, IVT_DBChangesObserver, IObserver
+    public class ZK_StoMatchDev_VTDB : IStoreDevice, IMatcherUsingDevice, IVT_DBChangesObserver, IObserver, IDisposable
     {
         private ZK_Database zkDatabse;
         private VT_StoreDevice vtStore;
