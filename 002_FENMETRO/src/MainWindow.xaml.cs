@@ -16,8 +16,8 @@ using Drawing = System.Drawing;
 using System.ServiceModel;
 using System.Text;
 using System.Runtime.Serialization.Json;
-using quariVan.TelveMex;
-using IDS.WebSockets;
+using IxriTec.Aldario.FENMETRO.VTImpl.Proxy.TelveMex;
+using WebSocketSharp;
 using IxriTec.Core;
 using DalbeNix;
 using VTMonitoring = quariVan.VTMonitoring;
@@ -245,7 +245,7 @@ namespace FENMETRO
             {
                 // Notifications must be attached before scanning starts so that no capture is
                 // missed.
-                client.AttachFor(new DalbeNix.Notification[] { DalbeNix.Notification.Capture, DalbeNix.Notification.Event });
+                client.AttachFor(new DalbeNix.Notification[] { DalbeNix.Notification.Identification, DalbeNix.Notification.NewEvents });
                 client.Scan(device);
 
                 ReloadCboxActions();
@@ -423,7 +423,7 @@ namespace FENMETRO
             {
                 userData = client.GetUser(device, lastUserID);
 
-                bool getUserInfoSuccess = client.GetUserInfo(device, lastUserID, out externalId, out message, out transferLevel, out photo);
+                bool getUserInfoSuccess = client.GetUserInfo(device, lastUserID, ref externalId, ref message, ref transferLevel, ref photo);
 
                 // A null name or a false info result is treated like a failed identification.
                 if (userData.Name == null || getUserInfoSuccess == false)

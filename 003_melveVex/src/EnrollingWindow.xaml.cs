@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
-using melveVex.TelveMex;
+using IxriTec.Aldario.FENMETRO.VTImpl.Proxy.TelveMex;
 using IxriTec.Core;
 using DalbeNix;
 using System.ServiceModel;
@@ -30,7 +30,7 @@ namespace melveVex
 
 		private void Window_Initialized(object sender, EventArgs e)
 		{
-			itWasScanning = client.GetScanState(device) == ScanStates.Waiting_Image;
+			itWasScanning = client.GetScanState(device) == (int)OldScanState.ScanningForVerification;
 			Update();
 			textId.Focus();
             if (isFirstUser)
@@ -82,7 +82,7 @@ namespace melveVex
 			if (template == null)
 			{
 				AppendInfoText("Trying to disable notifications for other applications...\r\n");
-				client.AttachFor(Notification.Identify, Notification.Alarm);
+				client.AttachFor(new[] { Notification.EnrollProgress, Notification.EnrollSuccess });
 				if (!client.DisableNotificationsForOthers())
 				{
 					client.DettachForAll();
@@ -132,7 +132,7 @@ namespace melveVex
 				user.ID = textId.Text;
 				user.Name = textName.Text;
                 user.Password = textPass.Text;
-                user.SecurityLevel = cboxSecLevel.SelectedIndex == 0 ? IxriTec.Core.User.SecurityLevels.User : IxriTec.Core.User.SecurityLevels.Administrator;
+                user.SecurityLevel = cboxSecLevel.SelectedIndex == 0 ? IxriTec.Core.User.SecurityLevels.USER : IxriTec.Core.User.SecurityLevels.ADMINISTRATOR;
 				user.Card = textCard.Text;
 				user.Enabled = true;
 

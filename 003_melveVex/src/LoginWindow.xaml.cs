@@ -4,7 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using DalbeNix;
 using IxriTec.Core;
-using melveVex.TelveMex;
+using IxriTec.Aldario.FENMETRO.VTImpl.Proxy.TelveMex;
 
 namespace melveVex
 {
@@ -72,7 +72,7 @@ namespace melveVex
 				return;
 			}
 			
-			if (user.SecurityLevel != IxriTec.Core.User.SecurityLevels.Administrator)
+			if (user.SecurityLevel != IxriTec.Core.User.SecurityLevels.ADMINISTRATOR)
 			{
 				MessageBox.Show(this, "User identified has not administrative privilegies. Type another user ID and password.", "Invalid");
 				return;

@@ -5,7 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Documents;
-using melveVex.TelveMex;
+using IxriTec.Aldario.FENMETRO.VTImpl.Proxy.TelveMex;
 using System.Net;
 using System.ServiceModel;
 
@@ -41,7 +41,7 @@ namespace melveVex
                 device = client.GetRemoteDevice("driver=vtlite");
                 if (device == null)
                 {
-                    tracer.TraceEvent(TraceEventType.Critical, 0, String.Format("Error while initializing: GetRemoteDevice(driver=vt) returned null."));
+                    tracer.TraceEvent(TraceEventType.Critical, 0, String.Format("Error while initializing: GetRemoteDevice(driver=vtlite) returned null."));
                     MessageBox.Show("An unidentified error occured. The application will end.", Title);
                     Environment.Exit(1);
                 }
