@@ -178,7 +178,7 @@ namespace IxriTec.Aldario.DP.USBScanner
                     byte[] serializedTemplate = null;
                     features.Serialize(ref serializedTemplate);
 
-                    // SCAN keeps the feature set as the result template; any other non-enrol mode
+                    // Verification keeps the feature set as the result template; any other non-enrol mode
                     // stores only a null user and no template.
                     if (scannerState.Mode == ScanMode.Verification)
                         scannerState.StopWithSuccess(serializedTemplate);
