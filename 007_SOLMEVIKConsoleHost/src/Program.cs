@@ -19,7 +19,10 @@ namespace SOLMEVIKConsoleHost
             foreach (Process p in Process.GetProcesses())
             {
                 string cmdline = "/proc/" + p.Id + "/cmdline";
-                if (p.Id != self && File.Exists(cmdline) && Array.Exists(File.ReadAllText(cmdline).Split('\0'), a => Path.GetFileName(a) == exe))
+                if (p.Id == self || !File.Exists(cmdline))
+                    continue;
+                string[] args = File.ReadAllText(cmdline).Split('\0');
+                if (Path.GetFileName(args[0]).StartsWith("mono") && Array.Exists(args, a => Path.GetFileName(a) == exe))
                     return true;
             }
             return false;
