@@ -7,9 +7,12 @@ using Xunit;
 
 namespace Tests
 {
-    public class SupremaTests : IDisposable
+    /// <summary>
+    /// A terminal started on a driver, and the users its scans identify.
+    /// </summary>
+    public abstract class TerminalTests : IDisposable
     {
-        VirtualTerminal vt;
+        protected VirtualTerminal vt;
         List<string> scanned = new List<string>();
 
         /// <summary>A terminal that starts on the driver and address of its vt row.</summary>
@@ -28,19 +31,19 @@ namespace Tests
                 return new VTInfoCtrl(conn).Get(0).driver;
         }
 
-        static Fingerprints[] Finger(string finger)
+        protected static Fingerprints[] Finger(string template)
         {
-            return new[] { new Fingerprints { Finger = 1, Count = 1, Templates = new[] { Touch.Template(finger) } } };
+            return new[] { new Fingerprints { Finger = 1, Count = 1, Templates = new[] { template } } };
         }
 
-        void Start(string driver, string ip)
+        protected void Start(string driver, string ip)
         {
             vt = StartOn(driver, ip);
             Assert.Equal(driver, StoredDriver());
             vt.Scanned += (s, id) => { lock (scanned) scanned.Add(id); };
         }
 
-        string Scan(string finger)
+        protected string Scan(string finger)
         {
             int before = scanned.Count;
             vt.StartScan(ScanMode.Verification);
@@ -50,13 +53,16 @@ namespace Tests
         }
 
         public void Dispose() { if (vt != null) vt.Dispose(); }
+    }
 
+    public class SupremaTests : TerminalTests
+    {
         [Fact]
         public void Ufe30IdentifiesCreatedUsersUntilDeletedAndEnrols()
         {
             Start("ufe3.0", "localhost");
-            vt.CreateUser(new User { ID = "31", Name = "Ann" }, Finger("ann-left-thumb"));
-            vt.CreateUser(new User { ID = "32", Name = "Bob" }, Finger("bob-left-thumb"));
+            vt.CreateUser(new User { ID = "31", Name = "Ann" }, Finger(Touch.Template("ann-left-thumb")));
+            vt.CreateUser(new User { ID = "32", Name = "Bob" }, Finger(Touch.Template("bob-left-thumb")));
             Assert.Equal("31", Scan("ann-left-thumb"));
             Assert.True(vt.DeleteUser("31"));
             Assert.Null(Scan("ann-left-thumb"));
@@ -75,7 +81,7 @@ namespace Tests
         {
             Start("ufe3.0", "localhost");
             using (var conn = Touch.Db())
-                new VT_StoreDevice(conn, FingerprintFormat.SupremaUFS).CreateUser(new User { ID = "33", Name = "Dan" }, Finger("dan-left-thumb"));
+                new VT_StoreDevice(conn, FingerprintFormat.SupremaUFS).CreateUser(new User { ID = "33", Name = "Dan" }, Finger(Touch.Template("dan-left-thumb")));
             Touch.WaitFor(() => vt.Identify(Touch.Template("dan-left-thumb")) == "33");
             Assert.Equal("33", Scan("dan-left-thumb"));
         }
@@ -87,7 +93,7 @@ namespace Tests
         {
             Start(driver, "127.0.0.1");
             Assert.True(vt.IsAlive());
-            vt.CreateUser(new User { ID = "34", Name = "Eve" }, Finger("eve-left-thumb"));
+            vt.CreateUser(new User { ID = "34", Name = "Eve" }, Finger(Touch.Template("eve-left-thumb")));
             Assert.Equal("34", Scan("eve-left-thumb"));
             vt.StartIdentify();
             Assert.True(vt.IsRunning());
@@ -103,7 +109,7 @@ namespace Tests
         public void SetModelFromDpToUfe30AndBackKeepsTheUsers()
         {
             Start("dp", "localhost");
-            vt.CreateUser(new User { ID = "35", Name = "Fay" }, Finger("fay-left-thumb"));
+            vt.CreateUser(new User { ID = "35", Name = "Fay" }, Finger(Touch.Template("fay-left-thumb")));
             Assert.True(vt.SetModel("ufe3.0"));
             Assert.Equal("ufe3.0", StoredDriver());
             Assert.Equal("Fay", vt.GetUser("35").Name);

@@ -1,39 +1,11 @@
-using System;
-using System.Collections.Generic;
 using IxriTec.Aldario.FENMETRO;
 using IxriTec.Core;
 using Xunit;
 
 namespace Tests
 {
-    public class ZKTests : IDisposable
+    public class ZKTests : TerminalTests
     {
-        VirtualTerminal vt;
-        List<string> scanned = new List<string>();
-
-        void Start(string driver, string ip)
-        {
-            vt = SupremaTests.StartOn(driver, ip);
-            Assert.Equal(driver, SupremaTests.StoredDriver());
-            vt.Scanned += (s, id) => { lock (scanned) scanned.Add(id); };
-        }
-
-        string Scan(string finger)
-        {
-            int before = scanned.Count;
-            vt.StartScan(ScanMode.Verification);
-            Touch.Finger(finger);
-            Touch.WaitFor(() => { lock (scanned) return scanned.Count == before + 1; });
-            return scanned[before];
-        }
-
-        static Fingerprints[] Finger(string template)
-        {
-            return new[] { new Fingerprints { Finger = 1, Count = 1, Templates = new[] { template } } };
-        }
-
-        public void Dispose() { if (vt != null) vt.Dispose(); }
-
         [Fact]
         public void ZkUsbEnrolsIdentifiesAndForgetsDeletedUsers()
         {
@@ -88,7 +60,7 @@ namespace Tests
             Start("dp", "localhost");
             vt.CreateUser(new User { ID = "45", Name = "Eve" }, Finger(Touch.Template("eve-left-thumb")));
             Assert.True(vt.SetModel("zk.usb"));
-            Assert.Equal("zk.usb", SupremaTests.StoredDriver());
+            Assert.Equal("zk.usb", StoredDriver());
             Assert.Equal("Eve", vt.GetUser("45").Name);
             Assert.True(vt.SetModel("dp"));
             Assert.Equal("45", Scan("eve-left-thumb"));
