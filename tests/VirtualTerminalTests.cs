@@ -116,10 +116,15 @@ namespace Tests
             vt.SetUserSchedule("1", 2);
             Assert.Equal(2, vt.GetUserSchedule("1"));
 
-            vt.DeleteSchedule(1);
-            Assert.Equal(new[] { Text(created[1]) }, vt.GetSchedules().Select(Text));
+            // Deleted rows of every day and segment stay deleted when later schedules reuse their ids.
+            vt.DeleteSchedule(2);
+            var later = NewSchedule(3, "late", 1000);
+            vt.CreateSchedule(later);
+            Assert.Equal(new[] { Text(created[0]), Text(later) }, vt.GetSchedules().Select(Text));
             vt.DeleteAllSchedules();
             Assert.Empty(vt.GetSchedules());
+            vt.CreateSchedule(created[1]);
+            Assert.Equal(new[] { Text(created[1]) }, vt.GetSchedules().Select(Text));
         }
 
         [Fact]

@@ -274,19 +274,19 @@ namespace IxriTec.Aldario.FENMETRO
 
                 cmd.CommandText = "DELETE FROM time_segment WHERE id in (SELECT ts.id FROM schedule s INNER JOIN scheduling_day sd on s.id_SD=sd.id INNER JOIN time_segment ts on sd.id_TS=ts.id WHERE s.id= @id)";
                 cmd.Parameters.AddWithValue("id", _id);
-                // Each step requires exactly one affected row; a schedule spanning several
-                // segments or days makes the step report failure after the rows are deleted.
-                if (cmd.ExecuteNonQuery() != 1)
+                // Each step requires at least one affected row: a schedule has one row per segment
+                // in each table.
+                if (cmd.ExecuteNonQuery() < 1)
                     throw new Exception("Error DELETING time_segment");
 
                 cmd.CommandText = "DELETE FROM scheduling_day WHERE id in (SELECT sd.id FROM schedule s INNER JOIN scheduling_day sd on s.id_SD=sd.id WHERE s.id= @id)";
                 cmd.Parameters.AddWithValue("id", _id);
-                if (cmd.ExecuteNonQuery() != 1)
+                if (cmd.ExecuteNonQuery() < 1)
                     throw new Exception("Error DELETING scheduling_day");
 
                 cmd.CommandText = "DELETE FROM schedule WHERE id= @id";
                 cmd.Parameters.AddWithValue("id", _id);
-                if (cmd.ExecuteNonQuery() != 1)
+                if (cmd.ExecuteNonQuery() < 1)
                     throw new Exception("Error DELETING schedule");
 
                 return true;
@@ -302,8 +302,7 @@ namespace IxriTec.Aldario.FENMETRO
         }
 
         /// <summary>
-        /// Each step also demands exactly one deleted row, so empty tables or tables with several
-        /// rows are reported as a failure.
+        /// Empties all three tables; empty tables are no failure.
         /// </summary>
         public bool DeleteAll()
         {
@@ -314,16 +313,13 @@ namespace IxriTec.Aldario.FENMETRO
                 cmd = conn.CreateCommand();
 
                 cmd.CommandText = "DELETE FROM time_segment";
-                if (cmd.ExecuteNonQuery() != 1)
-                    throw new Exception("Error DELETING time_segment");
+                cmd.ExecuteNonQuery();
 
                 cmd.CommandText = "DELETE FROM scheduling_day";
-                if (cmd.ExecuteNonQuery() != 1)
-                    throw new Exception("Error DELETING scheduling_day");
+                cmd.ExecuteNonQuery();
 
                 cmd.CommandText = "DELETE FROM schedule";
-                if (cmd.ExecuteNonQuery() != 1)
-                    throw new Exception("Error DELETING schedule");
+                cmd.ExecuteNonQuery();
 
                 return true;
 
