@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.ServiceModel;
 using DalbeNix;
 using IxriTec.Aldario.FENMETRO;
 using IxriTec.Core;
@@ -70,6 +71,36 @@ namespace Tests
             Touch.Finger("cid-left-thumb");
             Touch.WaitFor(() => { lock (scanned) return scanned.Count == 1; });
             Assert.Equal("23", scanned[0]);
+        }
+
+        [Fact]
+        public void DuplexClientsOfTheProxyTerminalHearTheRemoteIdentification()
+        {
+            remote.CreateUser(remoteVt, new User { ID = "24", Name = "Dee" }, new[] { new Fingerprints { Finger = 1, Count = 1, Templates = new[] { Touch.Template("dee-left-thumb") } } });
+            // This machine's service, on its terminal whose driver is vtproxy.
+            string address = "net.tcp://127.0.0.1:8899/TelveMexEx";
+            var host = new ServiceHost(new WebServantEx());
+            host.AddServiceEndpoint(typeof(IWebServiceEx), new NetTcpBinding(SecurityMode.None), address);
+            host.Open();
+            var cb = new Callbacks();
+            var local = new DuplexChannelFactory<IWebServiceEx>(new InstanceContext(cb), new NetTcpBinding(SecurityMode.None), address).CreateChannel();
+            try
+            {
+                var device = local.GetRemoteDevice("driver=vtlite");
+                Assert.True(local.AttachFor(new[] { Notification.Identification }));
+                local.Scan(device);
+                Touch.Finger("a stranger's thumb");
+                Touch.WaitFor(() => cb.Count == 1);
+                Touch.Finger("dee-left-thumb");
+                Touch.WaitFor(() => cb.Count == 2);
+                Assert.Equal(new[] { "id:", "id:24" }, cb.Got);
+                Assert.Equal("24", local.ReadLastScanUserId(device));
+            }
+            finally
+            {
+                ((ICommunicationObject)local).Abort();
+                host.Abort();
+            }
         }
 
         [Fact]

@@ -17,6 +17,11 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Proxy
 		private WebServiceExClient webServiceClient;
 		private DalbeNix.RemoteDevice remoteDevice;
         private TraceSource tracer = new TraceSource("IxriTecAldario_FENMETRO_VTImplProxy");
+		// The outcome of the identification the remote service notified last. The remote terminal
+		// is scanning again by the time this machine reads it, so the proxy keeps the user, and the
+		// success until this machine starts another scan.
+		private string lastUser;
+		private bool identified = false;
 
         public VTImplProxy()
 		{
@@ -92,6 +97,8 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Proxy
 		/// </summary>
 		public void NotifyIdentification(string userId)
 		{
+			SetLastUser(userId);
+			identified = true;
 			NotifyScanned(this, userId);
 		}
 
@@ -137,11 +144,14 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Proxy
 
 		public ScanResult GetLastResult()
 		{
+			if (identified)
+				return ScanResult.Success;
 			return webServiceClient.GetLastScanResult(remoteDevice);
 		}
 
 		public void StartScan(ScanMode mode)
 		{
+			identified = false;
 			// Every mode other than Verification starts an enrolment scan.
 			if (mode == ScanMode.Verification)
 				webServiceClient.Scan(remoteDevice);
@@ -161,11 +171,12 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Proxy
 
 		public string GetLastUser()
 		{
-			return webServiceClient.ReadLastScanUserId(remoteDevice);
+			return lastUser;
 		}
 
 		public bool SetLastUser(string userId)
 		{
+			lastUser = userId;
 			return true;
 		}
 

@@ -73,8 +73,10 @@ namespace DalbeNix
                 {
                     case ScanMode.Verification:
                         tracer.TraceInformation("ProcessScanNotification: Invalid scanning. Notifying...");
-                        // A null user ID tells clients that the verify attempt matched no one.
-                        this.Notify(Notification.Identification, null);
+                        // A null user ID tells clients that the verify attempt matched no one. A scan
+                        // running again with a successful result was identified on another machine
+                        // (a proxy terminal): its last user is the one identified there.
+                        this.Notify(Notification.Identification, scanner.GetLastResult() == ScanResult.Success ? scanner.GetLastUser() : null);
 
                         tracer.TraceInformation("ProcessScanNotification: ... and restarting verification scanning...");
                         scanner.StartScan(ScanMode.Verification);
