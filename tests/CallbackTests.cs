@@ -28,9 +28,11 @@ namespace Tests
         Callbacks cb = new Callbacks();
         IWebServiceEx ex;
         RemoteDevice vt;
+        Host host;
 
         public CallbackTests(Host host)
         {
+            this.host = host;
             ex = Host.ClientEx(cb);
             vt = ex.GetRemoteDevice("driver=vtlite");
             ex.DeleteAllUsers(vt);
@@ -129,7 +131,7 @@ namespace Tests
         }
 
         [Fact]
-        public void RealtimeIdentificationsArePostedAndKeptWhileTheListenerIsDown()
+        public void RealtimeIdentificationsArePostedOnceAndKeptThroughOutagesAndRestarts()
         {
             string url = "http://127.0.0.1:8897/punch/";
             var posts = new List<string>();
@@ -172,8 +174,26 @@ namespace Tests
 
             Assert.True(ex.StopRealtimeNotification(vt, url));
             Assert.Null(ex.GetRealTimeDevices(url));
-            listener.Close();
+            // Started again, one touch is posted once.
+            Assert.True(ex.StartRealtimeNotification(vt, url));
+            Touch.Finger("ann-left-thumb");
+            Touch.WaitFor(() => { lock (posts) return posts.Count == 3; });
+            Thread.Sleep(1000);
+            Assert.Equal(3, posts.Count);
+
+            // The registration is taken up again when the host starts, and each touch is posted once.
             Abort(ex);
+            host.Dispose();
+            host.Start();
+            for (int i = 4; i <= 5; i++)
+            {
+                Touch.Finger("ann-left-thumb");
+                Touch.WaitFor(() => { lock (posts) return posts.Count == i; });
+            }
+            Thread.Sleep(1000);
+            Assert.Equal(5, posts.Count);
+            Assert.True(Host.Client().StopRealtimeNotification(vt, url));
+            listener.Close();
         }
 
         [Fact]
@@ -195,6 +215,27 @@ namespace Tests
             svc.OpenRelay(reader, 3);
             Assert.Equal(new[] { "127.0.0.1" }, svc.GetSupremaDeviceIPs());
             Abort(ex);
+        }
+    }
+
+    /// <summary>A host whose terminal a SOAP client opened before any duplex client.</summary>
+    public class SoapFirstTests : IClassFixture<Host>
+    {
+        [Fact]
+        public void ADuplexClientHearsTheTerminalThatSoapOpenedFirst()
+        {
+            var svc = Host.Client();
+            var vt = svc.GetRemoteDevice("driver=vtlite");
+            svc.CreateUser(vt, new User { ID = "4", Name = "Ann" }, new[] { new Fingerprints { Finger = 1, Count = 1, Templates = new[] { Touch.Template("ann-left-thumb") } } });
+            var cb = new Callbacks();
+            var ex = Host.ClientEx(cb);
+            var device = ex.GetRemoteDevice("driver=vtlite");
+            Assert.True(ex.AttachFor(new[] { Notification.Identification }));
+            ex.Scan(device);
+            Touch.Finger("ann-left-thumb");
+            Touch.WaitFor(() => cb.Count == 1);
+            Assert.Equal("id:4", cb.Got[0]);
+            ((ICommunicationObject)ex).Abort();
         }
     }
 }

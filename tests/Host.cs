@@ -21,6 +21,12 @@ namespace Tests
         public Host()
         {
             Touch.Fresh();
+            Start();
+        }
+
+        /// <summary>Starts the host again on the databases it has, after Dispose.</summary>
+        public void Start()
+        {
             Process = Run("mono", ConsoleHost);
             Touch.WaitFor(() => Listening(8889) && Listening(4649), 30000);
         }

@@ -53,6 +53,7 @@ namespace SOLMEVIKConsoleHost
                 {
                 new WebServant(),
                 new WebServantEx(),
+                new WebServantMicro(),
                 };
 
                 myServiceHosts = new List<ServiceHost>();
@@ -70,6 +71,13 @@ namespace SOLMEVIKConsoleHost
                 {
                     myHttpServiceHost = new ServiceHost(myWebServants[1]);
                     myServiceHosts.Add(myHttpServiceHost);
+                }
+                catch { }
+
+                // The micro service has its endpoint in the configuration file only.
+                try
+                {
+                    myServiceHosts.Add(new ServiceHost(myWebServants[2]));
                 }
                 catch { }
 

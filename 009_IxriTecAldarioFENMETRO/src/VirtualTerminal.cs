@@ -258,7 +258,9 @@ public class VirtualTerminal : IVT, ILoggerDevice
             try
             {
                 // A failure while disposing the old implementation is only logged. The switch
-                // still completes, because the new settings are already stored.
+                // still completes, because the new settings are already stored. Its scan is
+                // cancelled first, so its reader calls back no more.
+                impl.CancelScan();
                 impl.Dispose();
             }
             catch (Exception er)

@@ -735,6 +735,9 @@ namespace DalbeNix
 	    public WebServant() : base()
 		{
 			tracer.TraceInformation("WebServant.ctor: Calling...");
+			// Shared by the servants of a host, like the device cache: set up by the first one.
+			if (rtNotifScans != null)
+				return;
 
 			rtNotifScans = new Dictionary<IScannerDevice, RealtimeInfo>();
 			scanNotifThread = new ScanningNotificationThread(tracer, OnScannedRealtime);
@@ -963,6 +966,9 @@ namespace DalbeNix
 						{
 							database.DeleteDevice(item);
 							rtNotifScans.Remove(_scanner);
+							// Undoes what the RealtimeInfo of the start subscribed.
+							_scanner.Scanned -= OnScannedRealtime;
+							_scanner.SelectionEvents -= OnScannedIncidenciesRealtime;
 						}
 					}	
 				// Now we must check if one terminal without realtime url request its scanning mode

@@ -47,6 +47,9 @@ namespace DalbeNix
         protected static Dictionary<IDevice, List<IContextChannel>> clientsByDevice;
         protected static Dictionary<IContextChannel, List<IDevice>> devicesByClient;
 
+        // The devices this servant has hooked its handlers to; the servants share the cache above.
+        HashSet<IDevice> hookedDevices = new HashSet<IDevice>();
+
         protected static TraceSource tracer = new TraceSource("TelveMex");
         protected static DeviceFactory factory = new DeviceFactory(TelveMex.Properties.Settings.Default.Drivers);
 
@@ -56,6 +59,10 @@ namespace DalbeNix
 
         public WebServantBase()
         {
+            // The servants of a host share the cache: the first one creates it, so a later one
+            // does not drop the devices (and their realtime registrations) opened before it.
+            if (devices != null)
+                return;
             devices = new Dictionary<string, IDevice>();
             deviceIds = new Dictionary<IDevice, string>();
 
@@ -132,9 +139,9 @@ namespace DalbeNix
                     thisDevices.Add(device);
             }
 
-            // OnNewDevice runs only after the maps are filled, once per device instance, so event
-            // handlers are never attached twice.
-            if (isNewDevice)
+            // OnNewDevice runs only after the maps are filled, once per device instance and servant,
+            // so each servant hooks the device whichever servant created it, never twice.
+            if (hookedDevices.Add(device))
                 OnNewDevice(device);
 
             return (T)device;

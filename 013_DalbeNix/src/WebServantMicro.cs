@@ -115,7 +115,8 @@ namespace DalbeNix
                     // one cached device through the static map.
                     device = this.GetValidDevice<IScannerDevice>("driver=vtlite");
                     // The handler is subscribed on the inherited WebServant scan thread, in
-                    // addition to any handler OnNewDevice attached when the device was created.
+                    // addition to the handlers OnNewDevice attached when this servant first handed
+                    // the device out.
                     device.Scanned += new ScanEventHandler(WebServant.scanNotifThread.Notify);
                 }
 
@@ -198,6 +199,9 @@ namespace DalbeNix
                 return false;
             }
 
+            // Identification keeps running on the new model until End.
+            if (isInited)
+                device.StartScan(ScanMode.Verification);
             return true;
         }
 

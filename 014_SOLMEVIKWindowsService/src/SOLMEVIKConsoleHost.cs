@@ -48,7 +48,7 @@ namespace SOLMEVIKWindowsService
                     baseAddressesEx[i] = new Uri(string.Format("http://{0}:8888/{1}", localEndPoint[i], SERVICE_TEST_EX));
                 }
 
-                object[] serviceTypes = { Activator.CreateInstance<DalbeNix.WebServant>(), Activator.CreateInstance<DalbeNix.WebServantEx>() };
+                object[] serviceTypes = { Activator.CreateInstance<DalbeNix.WebServant>(), Activator.CreateInstance<DalbeNix.WebServantEx>(), Activator.CreateInstance<DalbeNix.WebServantMicro>() };
 
                 myServiceHosts = new List<ServiceHost>();
 
@@ -65,6 +65,13 @@ namespace SOLMEVIKWindowsService
                 {
                     templateEx = new ServiceHost(serviceTypes[1]);
                     myServiceHosts.Add(templateEx);
+                }
+                catch { }
+
+                // The micro service has its endpoint in the configuration file only.
+                try
+                {
+                    myServiceHosts.Add(new ServiceHost(serviceTypes[2]));
                 }
                 catch { }
 
