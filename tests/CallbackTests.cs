@@ -226,7 +226,7 @@ namespace Tests
         {
             var svc = Host.Client();
             var vt = svc.GetRemoteDevice("driver=vtlite");
-            svc.CreateUser(vt, new User { ID = "4", Name = "Ann" }, new[] { new Fingerprints { Finger = 1, Count = 1, Templates = new[] { Touch.Template("ann-left-thumb") } } });
+            svc.CreateUser(vt, new User { ID = "4", Name = "Ann" }, ServiceTests.Finger("ann-left-thumb"));
             var cb = new Callbacks();
             var ex = Host.ClientEx(cb);
             var device = ex.GetRemoteDevice("driver=vtlite");

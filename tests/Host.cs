@@ -52,10 +52,10 @@ namespace Tests
             return new ChannelFactory<IWebService>(new BasicHttpBinding(), "http://127.0.0.1:8888/TelveMex").CreateChannel();
         }
 
-        public static IWebServiceEx ClientEx(IWebClient callbacks)
+        public static IWebServiceEx ClientEx(IWebClient callbacks, string address = "net.tcp://127.0.0.1:8889/TelveMexEx")
         {
             var binding = new NetTcpBinding(SecurityMode.None);
-            return new DuplexChannelFactory<IWebServiceEx>(new InstanceContext(callbacks), binding, "net.tcp://127.0.0.1:8889/TelveMexEx").CreateChannel();
+            return new DuplexChannelFactory<IWebServiceEx>(new InstanceContext(callbacks), binding, address).CreateChannel();
         }
 
         public void Dispose()

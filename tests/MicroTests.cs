@@ -13,7 +13,7 @@ namespace Tests
             var svc = Host.Client();
             var vt = svc.GetRemoteDevice("driver=vtlite");
             svc.DeleteAllUsers(vt);
-            svc.CreateUser(vt, new User { ID = "31", Name = "Ann" }, new[] { new Fingerprints { Finger = 1, Count = 1, Templates = new[] { Touch.Template("ann-left-thumb") } } });
+            svc.CreateUser(vt, new User { ID = "31", Name = "Ann" }, ServiceTests.Finger("ann-left-thumb"));
 
             var cb = new Callbacks();
             var micro = new DuplexChannelFactory<IWebServiceMicro>(new InstanceContext(cb), new NetTcpBinding(SecurityMode.None), "net.tcp://127.0.0.1:8890/TelveMexMicro").CreateChannel();

@@ -76,14 +76,14 @@ namespace Tests
         [Fact]
         public void DuplexClientsOfTheProxyTerminalHearTheRemoteIdentification()
         {
-            remote.CreateUser(remoteVt, new User { ID = "24", Name = "Dee" }, new[] { new Fingerprints { Finger = 1, Count = 1, Templates = new[] { Touch.Template("dee-left-thumb") } } });
+            remote.CreateUser(remoteVt, new User { ID = "24", Name = "Dee" }, ServiceTests.Finger("dee-left-thumb"));
             // This machine's service, on its terminal whose driver is vtproxy.
             string address = "net.tcp://127.0.0.1:8899/TelveMexEx";
             var host = new ServiceHost(new WebServantEx());
             host.AddServiceEndpoint(typeof(IWebServiceEx), new NetTcpBinding(SecurityMode.None), address);
             host.Open();
             var cb = new Callbacks();
-            var local = new DuplexChannelFactory<IWebServiceEx>(new InstanceContext(cb), new NetTcpBinding(SecurityMode.None), address).CreateChannel();
+            var local = Host.ClientEx(cb, address);
             try
             {
                 var device = local.GetRemoteDevice("driver=vtlite");

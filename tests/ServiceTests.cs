@@ -29,7 +29,7 @@ namespace Tests
             svc.DeleteAllUsers(vt);
         }
 
-        static Fingerprints[] Finger(string finger)
+        internal static Fingerprints[] Finger(string finger)
         {
             return new[] { new Fingerprints { Finger = 1, Count = 1, Templates = new[] { Touch.Template(finger) } } };
         }
