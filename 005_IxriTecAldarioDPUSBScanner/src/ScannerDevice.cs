@@ -143,8 +143,10 @@ namespace IxriTec.Aldario.DP.USBScanner
             if (scannerState.Mode == ScanMode.Enrollment)
             {
                 featureExtractor.CreateFeatureSet(Sample, DataPurpose.Enrollment, ref captureFeedback, ref features);
-                // Each sample feeds the same enrolment; the SDK needs several good samples before
-                // the template becomes Ready.
+                // Each good sample feeds the same enrolment; the SDK needs several good samples
+                // before the template becomes Ready. A poor sample is dropped and capture goes on.
+                if (captureFeedback != DPFP.Capture.CaptureFeedback.Good)
+                    return;
                 enrollment.AddFeatures(features);
 
                 if (enrollment.TemplateStatus == DPFP.Processing.Enrollment.Status.Ready)
@@ -163,6 +165,14 @@ namespace IxriTec.Aldario.DP.USBScanner
                     // Insufficient means more samples are needed; capture stays running, and the
                     // state is updated so callers can see enrolment continues.
                     scannerState.ContinueEnroll();
+                }
+                else if (enrollment.TemplateStatus == DPFP.Processing.Enrollment.Status.Failed)
+                {
+                    // The samples did not make a template: the scan ends with an error and the
+                    // next enrolment starts from no samples.
+                    capture.StopCapture();
+                    enrollment.Clear();
+                    scannerState.StopWithError();
                 }
             }
             else
