@@ -88,6 +88,10 @@ namespace NotificationService
     //  DisableNotificationsForOthers() and EnableNotificationsForOthers()
     private ClientInfo clientToOnlyNotifs;
 
+    // Guards the lists and clientToOnlyNotifs: the single service instance serves its clients'
+    // calls, and the notifications, concurrently.
+    private readonly object access = new object();
+
     // Abstract methods and properties
 
     protected abstract void Notify(NotificationClientType callback, NotificationType notif, object args); // the callback of the client: each notification type calls it with corresponding parameters
@@ -128,32 +132,37 @@ namespace NotificationService
 
         OperationContext operationContext = OperationContext.Current;
         IContextChannel channel = operationContext.Channel;
-        ClientInfo existingClient = GetClientInfo(channel);
-        // A channel identifies a client: a second AttachFor from the same channel reuses its
-        // ClientInfo and only adds notification types.
-        bool hasBeenCreated = (existingClient == null);
-        if (hasBeenCreated)
-        { 
-          // Create a client to be used for notifications
-          NotificationClientType callback = operationContext.GetCallbackChannel<NotificationClientType>();
-          if (callback == null)
-          {
-            tracer.TraceEvent(TraceEventType.Error, 0, "AttachFor error: Client does not implement {0}", typeof(NotificationClientType).Name);
-            return false;
-          }
-          existingClient = new ClientInfo(callback, channel);
-          this.clients.Add(existingClient);
-        }
-
-        // Add the client to the notification's list of the new caller (already existing in the list before)
-        foreach (NotificationType notif in notifs)
+        ClientInfo existingClient;
+        bool hasBeenCreated;
+        lock (access)
         {
-          // The Contains check keeps each client at most once per list, so NotifsCount counts
-          // distinct notification types and duplicates in notifs are ignored.
-          if (!this.clientsByNotif[notif].Contains(existingClient))
+          existingClient = GetClientInfo(channel);
+          // A channel identifies a client: a second AttachFor from the same channel reuses its
+          // ClientInfo and only adds notification types.
+          hasBeenCreated = (existingClient == null);
+          if (hasBeenCreated)
+          { 
+            // Create a client to be used for notifications
+            NotificationClientType callback = operationContext.GetCallbackChannel<NotificationClientType>();
+            if (callback == null)
+            {
+              tracer.TraceEvent(TraceEventType.Error, 0, "AttachFor error: Client does not implement {0}", typeof(NotificationClientType).Name);
+              return false;
+            }
+            existingClient = new ClientInfo(callback, channel);
+            this.clients.Add(existingClient);
+          }
+
+          // Add the client to the notification's list of the new caller (already existing in the list before)
+          foreach (NotificationType notif in notifs)
           {
-            this.clientsByNotif[notif].Add(existingClient);
-            ++existingClient.NotifsCount;
+            // The Contains check keeps each client at most once per list, so NotifsCount counts
+            // distinct notification types and duplicates in notifs are ignored.
+            if (!this.clientsByNotif[notif].Contains(existingClient))
+            {
+              this.clientsByNotif[notif].Add(existingClient);
+              ++existingClient.NotifsCount;
+            }
           }
         }
 
@@ -228,18 +237,21 @@ namespace NotificationService
       {
         tracer.TraceInformation("Calling DisableNotificationsForOthers()...");
 
-        // Only one client at a time may take exclusive delivery. A second caller gets false until
-        // the holder re-enables, or is detached.
-        if (clientToOnlyNotifs != null)
-          return false;
+        lock (access)
+        {
+          // Only one client at a time may take exclusive delivery. A second caller gets false until
+          // the holder re-enables, or is detached.
+          if (clientToOnlyNotifs != null)
+            return false;
 
-        ClientInfo ci = GetClientInfo(OperationContext.Current.Channel);
-        // A caller that never attached cannot take exclusive delivery, because it has no
-        // ClientInfo to receive notifications.
-        if (ci == null)
-          return false;
+          ClientInfo ci = GetClientInfo(OperationContext.Current.Channel);
+          // A caller that never attached cannot take exclusive delivery, because it has no
+          // ClientInfo to receive notifications.
+          if (ci == null)
+            return false;
 
-        clientToOnlyNotifs = ci;
+          clientToOnlyNotifs = ci;
+        }
 
         tracer.TraceInformation("DisableNotificationsForOthers: After disabling, status:\n{0}", ToString());
 
@@ -261,16 +273,19 @@ namespace NotificationService
       {
         tracer.TraceInformation("Calling EnableNotificationsForOthers()...");
 
-        if (clientToOnlyNotifs == null) // others don't have notifications... so...
-          return;
+        lock (access)
+        {
+          if (clientToOnlyNotifs == null) // others don't have notifications... so...
+            return;
 
-        ClientInfo ci = GetClientInfo(OperationContext.Current.Channel);
-        // Only the client that disabled the others can re-enable them. For any other caller this
-        // returns without any trace.
-        if (ci != clientToOnlyNotifs) // cannot remove others ClientInfo ...
-          return;
+          ClientInfo ci = GetClientInfo(OperationContext.Current.Channel);
+          // Only the client that disabled the others can re-enable them. For any other caller this
+          // returns without any trace.
+          if (ci != clientToOnlyNotifs) // cannot remove others ClientInfo ...
+            return;
 
-        clientToOnlyNotifs = null;
+          clientToOnlyNotifs = null;
+        }
 
         tracer.TraceInformation("EnableNotificationsForOthers: After enabling, status:\n{0}", ToString());
       }
@@ -291,15 +306,18 @@ namespace NotificationService
       {
         StringBuilder sb = new StringBuilder();
         sb.Append(" NotificationService [Clients registered by notification type:\n");
-        foreach (NotificationType notif in clientsByNotif.Keys)
+        lock (access)
         {
-          sb.AppendFormat("  -{0}\n", notif);
-          foreach (ClientInfo client in clientsByNotif[notif])
-            sb.AppendFormat("    +{0}\n", client.ToString());
-        }
+          foreach (NotificationType notif in clientsByNotif.Keys)
+          {
+            sb.AppendFormat("  -{0}\n", notif);
+            foreach (ClientInfo client in clientsByNotif[notif])
+              sb.AppendFormat("    +{0}\n", client.ToString());
+          }
 
-        if (clientToOnlyNotifs != null)
-          sb.AppendFormat("  One client takes all notifications: {0}\n", clientToOnlyNotifs.ToString());
+          if (clientToOnlyNotifs != null)
+            sb.AppendFormat("  One client takes all notifications: {0}\n", clientToOnlyNotifs.ToString());
+        }
 
         sb.Append(" ]");
 
@@ -327,7 +345,8 @@ namespace NotificationService
       // The match is by reference on the channel object, or by its session, because Mono hands
       // every call of a session a channel object of its own. A client that reconnects on a new
       // channel is treated as a new client.
-      return clients.Find(ci => ci.Channel == channel || (channel.SessionId != null && ci.Channel.SessionId == channel.SessionId));
+      lock (access)
+        return clients.Find(ci => ci.Channel == channel || (channel.SessionId != null && ci.Channel.SessionId == channel.SessionId));
     }
 
     /// <summary>
@@ -336,24 +355,34 @@ namespace NotificationService
     /// <param name="notif">The notification type identifying: what to notify and with what arguments</param>
     protected void Notify (NotificationType notif, object args)
     {
+      // The exclusive client and the clients of notif are read under the lock, and notified on
+      // copies, so that clients attaching or detaching meanwhile do not disturb the loop.
+      ClientInfo onlyClient;
+      bool onlyClientHasNotif;
+      lock (access)
+      {
+        onlyClient = this.clientToOnlyNotifs;
+        onlyClientHasNotif = onlyClient != null && this.clientsByNotif[notif].Contains(onlyClient);
+      }
+
       // send the notification to the client that is treating all the notifications: (to notify him in any case) and only him
-      if (this.clientToOnlyNotifs != null)
+      if (onlyClient != null)
       {
         // The exclusive client only receives notification types it is attached to. Others receive
         // nothing while the exclusive client is set, even for types the exclusive client does not
         // hold.
-        if (this.clientsByNotif[notif].Contains(this.clientToOnlyNotifs))
+        if (onlyClientHasNotif)
         {
           try
           {
-            Notify(clientToOnlyNotifs.Callback, notif, args); // notify him for that notification
+            Notify(onlyClient.Callback, notif, args); // notify him for that notification
           }
           catch (Exception e)
           {
             tracer.TraceEvent(TraceEventType.Error, 0, "Notify error: {0}", e.ToString());
 
             // dettach this client for all notifications
-            DettachForAll(clientToOnlyNotifs);
+            DettachForAll(onlyClient);
           }
         }
       }
@@ -362,10 +391,11 @@ namespace NotificationService
       // above lets everyone else receive this notification.
       if (clientToOnlyNotifs == null) // notify all: no client has been "chosen" as the only one to be treat as sensor mode/normal device
       {
-        List<ClientInfo> clientsForNotif = this.clientsByNotif[notif];
-        // Failed clients are collected and detached after the loop, because DettachForAll removes
-        // entries from clientsForNotif, and changing a List while enumerating it makes the
-        // enumerator throw.
+        List<ClientInfo> clientsForNotif;
+        lock (access)
+          clientsForNotif = new List<ClientInfo>(this.clientsByNotif[notif]);
+        // Failed clients are collected and detached after the loop, because DettachForAll changes
+        // the lists.
         List<ClientInfo> clientsToDettach = new List<ClientInfo>();
         foreach (ClientInfo client in clientsForNotif)
         {
@@ -409,28 +439,31 @@ namespace NotificationService
     {
       tracer.TraceInformation("DettachFor({0}, {1})...", clientInfo.ToString(), ToString(notifs));
 
-      // for each notification, remove the client from its list
-      foreach (NotificationType notif in notifs)
+      lock (access)
       {
-        // The count only drops when the client was actually in the list, so detaching from types
-        // it never held leaves NotifsCount unchanged.
-        if (clientsByNotif[notif].Remove(clientInfo))
-          clientInfo.NotifsCount--;
-      }
+        // for each notification, remove the client from its list
+        foreach (NotificationType notif in notifs)
+        {
+          // The count only drops when the client was actually in the list, so detaching from types
+          // it never held leaves NotifsCount unchanged.
+          if (clientsByNotif[notif].Remove(clientInfo))
+            clientInfo.NotifsCount--;
+        }
 
-      // if there is no notification from that client, remove it also and dettach from the events
-      if (clientInfo.NotifsCount == 0)
-      {
-        clients.Remove(clientInfo);
+        // if there is no notification from that client, remove it also and dettach from the events
+        if (clientInfo.NotifsCount == 0)
+        {
+          clients.Remove(clientInfo);
 
-        if (clientInfo == clientToOnlyNotifs) // remove it as the only client to be notified
-          clientToOnlyNotifs = null;
+          if (clientInfo == clientToOnlyNotifs) // remove it as the only client to be notified
+            clientToOnlyNotifs = null;
 
-        // Removing a new EventHandler works because delegate equality compares target and method.
-        // Without this, a later Closing or Faulted on the channel would call DettachForAll for a
-        // client that is already gone, and it would only be traced as an error.
-        clientInfo.Channel.Closing -= new EventHandler(ChannelToClient_Closing);
-        clientInfo.Channel.Faulted -= new EventHandler(ChannelToClient_Faulted);
+          // Removing a new EventHandler works because delegate equality compares target and method.
+          // Without this, a later Closing or Faulted on the channel would call DettachForAll for a
+          // client that is already gone, and it would only be traced as an error.
+          clientInfo.Channel.Closing -= new EventHandler(ChannelToClient_Closing);
+          clientInfo.Channel.Faulted -= new EventHandler(ChannelToClient_Faulted);
+        }
       }
 
       // tell the server that a client has detached
