@@ -60,17 +60,24 @@ namespace SOLMEVIKConsoleHost
                 ServiceHost myNetTcpServiceHost = null;
                 ServiceHost myHttpServiceHost = null;
 
+                // A host is kept only when the configuration file gives it endpoints.
                 try
                 {
                     myNetTcpServiceHost = new ServiceHost(myWebServants[0]);
-                    myServiceHosts.Add(myNetTcpServiceHost);
+                    if (myNetTcpServiceHost.Description.Endpoints.Count == 0)
+                        myNetTcpServiceHost = null;
+                    else
+                        myServiceHosts.Add(myNetTcpServiceHost);
                 }
                 catch { }
 
                 try
                 {
                     myHttpServiceHost = new ServiceHost(myWebServants[1]);
-                    myServiceHosts.Add(myHttpServiceHost);
+                    if (myHttpServiceHost.Description.Endpoints.Count == 0)
+                        myHttpServiceHost = null;
+                    else
+                        myServiceHosts.Add(myHttpServiceHost);
                 }
                 catch { }
 
@@ -111,7 +118,7 @@ namespace SOLMEVIKConsoleHost
                     }
                     catch
                     {
-                        tracer.TraceEvent(TraceEventType.Information, 0, "Couldn't open the service for the baseAddres: {0}", myServiceHosts[i].BaseAddresses[0].ToString());
+                        tracer.TraceEvent(TraceEventType.Information, 0, "Couldn't open the service for the baseAddres: {0}", string.Join(", ", myServiceHosts[i].BaseAddresses));
                     }
                 }
             }
@@ -130,7 +137,10 @@ namespace SOLMEVIKConsoleHost
             {
                 foreach (var service in myServiceHosts)
                 {
-                    if (service != null)
+                    // A host that failed to open is faulted, and only Abort releases it.
+                    if (service != null && service.State == CommunicationState.Faulted)
+                        service.Abort();
+                    else if (service != null)
                         service.Close();
                 }
                 myServiceHosts = null;

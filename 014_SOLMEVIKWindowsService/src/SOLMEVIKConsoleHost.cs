@@ -55,16 +55,23 @@ namespace SOLMEVIKWindowsService
                 ServiceHost template = null;
                 ServiceHost templateEx = null;
 
+                // A host is kept only when the configuration file gives it endpoints.
                 try
                 {
                     template = new ServiceHost(serviceTypes[0]);
-                    myServiceHosts.Add(template);
+                    if (template.Description.Endpoints.Count == 0)
+                        template = null;
+                    else
+                        myServiceHosts.Add(template);
                 }
                 catch { }
                 try
                 {
                     templateEx = new ServiceHost(serviceTypes[1]);
-                    myServiceHosts.Add(templateEx);
+                    if (templateEx.Description.Endpoints.Count == 0)
+                        templateEx = null;
+                    else
+                        myServiceHosts.Add(templateEx);
                 }
                 catch { }
 
@@ -103,7 +110,7 @@ namespace SOLMEVIKWindowsService
                     }
                     catch
                     {
-                        tracer.TraceEvent(TraceEventType.Information, 0, "Couldn't open the service for the baseAddres: {0}", myServiceHosts[i].BaseAddresses[0].ToString());
+                        tracer.TraceEvent(TraceEventType.Information, 0, "Couldn't open the service for the baseAddres: {0}", string.Join(", ", myServiceHosts[i].BaseAddresses));
                     }
                 }
             }
@@ -118,7 +125,8 @@ namespace SOLMEVIKWindowsService
             tracer.TraceInformation("SOLMEVIKConsoleHost.OnStop");
             if (myServiceHosts != null)
             {
-                foreach (ServiceHost myServiceHost in myServiceHosts) if (myServiceHost != null) myServiceHost.Close();
+                // A host that failed to open is faulted, and only Abort releases it.
+                foreach (ServiceHost myServiceHost in myServiceHosts) if (myServiceHost != null && myServiceHost.State == CommunicationState.Faulted) myServiceHost.Abort(); else if (myServiceHost != null) myServiceHost.Close();
                 myServiceHosts = null;
             }
         }
