@@ -125,6 +125,8 @@ namespace Tests
             Assert.Empty(vt.GetSchedules());
             vt.CreateSchedule(created[1]);
             Assert.Equal(new[] { Text(created[1]) }, vt.GetSchedules().Select(Text));
+            using (var conn = Touch.Db())
+                Assert.Equal(Text(created[1]), Text(new ScheduleCtrl(conn).Get(2)));
         }
 
         [Fact]
@@ -152,10 +154,17 @@ namespace Tests
             Assert.Null(vt.GetEvent(9));
             Assert.Equal(new[] { "1In", "2Out", "3Lunch" }, vt.GetEvents().Select(r => r.Key + r.Event.message).OrderBy(s => s));
 
-            Assert.True(vt.DeleteEvent(2));
-            Assert.Equal(2, vt.GetEvents().Length);
-            Assert.True(vt.DeleteAllEvents());
-            Assert.Empty(vt.GetEvents());
+            // Another terminal's events on the same database are not this terminal's to delete.
+            using (var conn = Touch.Db())
+            {
+                var other = new VT_DisplayDevice(conn, new VTInfo { id = 1 });
+                other.SetEvent(2, new Event { message = "Other" });
+                Assert.True(vt.DeleteEvent(2));
+                Assert.Equal(2, vt.GetEvents().Length);
+                Assert.True(vt.DeleteAllEvents());
+                Assert.Empty(vt.GetEvents());
+                Assert.Equal("Other", other.GetEvent(2).message);
+            }
         }
 
         [Fact]
@@ -167,12 +176,19 @@ namespace Tests
             vt.RecordLog(new LogItem { IDUser = "1", WorkCode = 3, Time = t, Access = true });
             vt.RecordLog(new LogItem { IDUser = "2", WorkCode = 0xFFFF, Time = t.AddHours(1), Access = false });
 
-            var log = vt.GetLog();
-            Assert.Equal(new[] { "1" + 3 + t + true, "2" + 0xFFFF + t.AddHours(1) + false },
-                log.Select(l => l.IDUser + l.WorkCode + l.Time + l.Access));
-            Assert.Equal(new[] { "13True", "265535False" }, selections);
-            vt.ClearLog();
-            Assert.Empty(vt.GetLog());
+            using (var conn = Touch.Db())
+            {
+                // Another terminal's log on the same database.
+                var other = new VT_LoggerDevice(conn, new VTInfo { id = 1 });
+                other.RecordLog(new LogItem { IDUser = "3", Time = t });
+                var log = vt.GetLog();
+                Assert.Equal(new[] { "1" + 3 + t + true, "2" + 0xFFFF + t.AddHours(1) + false },
+                    log.Select(l => l.IDUser + l.WorkCode + l.Time + l.Access));
+                Assert.Equal(new[] { "13True", "265535False" }, selections);
+                vt.ClearLog();
+                Assert.Empty(vt.GetLog());
+                Assert.Equal("3", other.GetLog().Single().IDUser);
+            }
         }
 
         [Fact]

@@ -20,6 +20,11 @@ namespace Tests
                 Touch.WaitFor(() => vt.GetLastResult() == step);
             }
             vt.CreateUser(new User { ID = "41", Name = "Ann" }, Finger(vt.GetLastTemplate()));
+            // A second enrolment counts its own captures.
+            vt.StartScan(ScanMode.Enrollment);
+            Touch.Finger("ann-left-thumb");
+            Touch.WaitFor(() => vt.GetLastResult() == ScanResult.Enroll1);
+            vt.CancelScan();
             vt.CreateUser(new User { ID = "42", Name = "Bob" }, Finger(Touch.Template("bob-left-thumb")));
 
             Assert.Equal("41", Scan("ann-left-thumb"));
@@ -58,9 +63,14 @@ namespace Tests
         public void SetModelFromDpToZkUsbAndBack()
         {
             Start("dp", "localhost");
+            using (var conn = Touch.Db())
+                new VTInfoCtrl(conn).CreateOrUpdate(new VTInfo { id = 1, driver = "zkl", ip = "127.0.0.1" });
             vt.CreateUser(new User { ID = "45", Name = "Eve" }, Finger(Touch.Template("eve-left-thumb")));
             Assert.True(vt.SetModel("zk.usb"));
             Assert.Equal("zk.usb", StoredDriver());
+            // Another terminal's row keeps its settings.
+            using (var conn = Touch.Db())
+                Assert.Equal("zkl", new VTInfoCtrl(conn).Get(1).driver);
             Assert.Equal("Eve", vt.GetUser("45").Name);
             Assert.True(vt.SetModel("dp"));
             Assert.Equal("45", Scan("eve-left-thumb"));

@@ -29,14 +29,15 @@ namespace IxriTec.Aldario.FENMETRO
         public Exception LastError { get { return lastError; } }
 
         /// <summary>
-        /// Rows are grouped by consecutive day id into SchedulingDay entries, so the grouping
+        /// Rows are grouped by consecutive day number into SchedulingDay entries, so the grouping
         /// relies on rows for one day arriving together.
         /// </summary>
         public Schedule Get(int _id)
         {
             lastError = null;
             SQLiteCommand cmd = conn.CreateCommand();
-            cmd.CommandText = "SELECT s.name, s.id_SD, sd.day, ts.id_ts, ts.start, ts.end FROM schedule s INNER JOIN scheduling_day sd on s.id_SD=sd.id INNER JOIN time_segment ts on sd.id_TS=ts.id WHERE id= @id";
+            // Columns are aliased so the reader can look them up by plain names below.
+            cmd.CommandText = "SELECT s.name as name, sd.day as day, ts.start as start, ts.end as end FROM schedule s INNER JOIN scheduling_day sd on s.id_SD=sd.id INNER JOIN time_segment ts on sd.id_TS=ts.id WHERE s.id= @id";
 
             cmd.Parameters.Add(new SQLiteParameter("id"));
             cmd.Parameters["id"].Value = _id;
@@ -48,33 +49,38 @@ namespace IxriTec.Aldario.FENMETRO
             List<TimeSegment> listOfTimesSegment = new List<TimeSegment>();
             TimeSegment timeSegment = new TimeSegment();
             int idCurrSD = -1;
-            while (dr.Read())
+            try
             {
-                schedule.ID = _id;
-                schedule.Name = dr["s.name"].ToString();
-                // A change in the day id closes the day collected so far and starts a new one.
-                if (idCurrSD != int.Parse(dr["sd.id_sd"].ToString()))
+                while (dr.Read())
                 {
-                    if (idCurrSD != -1)
+                    schedule.ID = _id;
+                    schedule.Name = dr["name"].ToString();
+                    // A change in the day number closes the day collected so far and starts a new one.
+                    if (idCurrSD != int.Parse(dr["day"].ToString()))
                     {
-                        onlyDay.Times = listOfTimesSegment.ToArray();
-                        ListOfDays.Add(onlyDay);
-                        listOfTimesSegment = new List<TimeSegment>();
+                        if (idCurrSD != -1)
+                        {
+                            onlyDay.Times = listOfTimesSegment.ToArray();
+                            ListOfDays.Add(onlyDay);
+                            listOfTimesSegment = new List<TimeSegment>();
+                        }
+                        onlyDay.Day = int.Parse(dr["day"].ToString());
+                        idCurrSD = onlyDay.Day;
                     }
-                    onlyDay.Day = int.Parse(dr["sd.day"].ToString());
-                    // The tracker is set to the day number while the test compares against the day
-                    // row id, so both must agree for grouping to hold.
-                    idCurrSD = onlyDay.Day;
+                    timeSegment.StartTime = short.Parse(dr["start"].ToString());
+                    timeSegment.EndTime = short.Parse(dr["end"].ToString());
+                    listOfTimesSegment.Add(timeSegment);
                 }
-                timeSegment.StartTime = short.Parse(dr["ts.start"].ToString());
-                timeSegment.EndTime = short.Parse(dr["ts.end"].ToString());
-                listOfTimesSegment.Add(timeSegment);
             }
-            // The last open day is added after the loop; with no rows this still adds one default
-            // day.
+            finally
+            {
+                dr.Close();
+            }
+            // The last open day is added after the loop with its segments; with no rows this still
+            // adds one default day.
+            onlyDay.Times = listOfTimesSegment.ToArray();
             ListOfDays.Add(onlyDay);
             schedule.Days = ListOfDays.ToArray();
-            dr.Close();
             return schedule;
         }
 
@@ -86,6 +92,7 @@ namespace IxriTec.Aldario.FENMETRO
         {
             lastError = null;
             SQLiteCommand cmd = null;
+            SQLiteDataReader dr = null;
 
             List<Schedule> ListOfSchedule = new List<Schedule>();
             try
@@ -95,7 +102,7 @@ namespace IxriTec.Aldario.FENMETRO
                 // Columns are aliased so the reader can look them up by plain names below.
                 cmd.CommandText = "SELECT s.id as id, s.name as name, sd.id as sd_id, sd.day as day, ts.id as ts_id, ts.start as start, ts.end as end " +
                     "FROM schedule s INNER JOIN scheduling_day sd on s.id_SD=sd.id INNER JOIN time_segment ts on sd.id_TS=ts.id";
-                SQLiteDataReader dr = cmd.ExecuteReader();
+                dr = cmd.ExecuteReader();
 
                 Schedule schedule = new Schedule();
                 List<SchedulingDay> ListOfDays = new List<SchedulingDay>();
@@ -164,6 +171,10 @@ namespace IxriTec.Aldario.FENMETRO
                 tracer.TraceEvent(TraceEventType.Error, 0, "Failed execute command: {0}. Exception: {1}", cmd == null ? "(cmd==null)" : cmd.CommandText, ex.ToString());
                 lastError = ex;
                 return null;
+            }
+            finally
+            {
+                if (dr != null) dr.Close();
             }
 
 

@@ -201,9 +201,9 @@ namespace IxriTec.Aldario.FENMETRO
                 cmd.CommandText = string.Format("SELECT id_schedule FROM user WHERE id = @id");
                 cmd.Parameters.AddWithValue("id", _idUser);
                 object dr = cmd.ExecuteScalar();
-                // ExecuteScalar gives null when no row matches, which makes ToString throw and
-                // lands in the catch; a NULL column gives DBNull, whose text is empty.
-                if (dr.ToString() == "")
+                // ExecuteScalar gives null when no row matches; a NULL column gives DBNull, whose
+                // text is empty.
+                if (dr == null || dr.ToString() == "")
                     return -1;
 
                 // The unboxing cast needs the column value to come back as a 64-bit integer; any

@@ -108,16 +108,16 @@ namespace IxriTec.Aldario.FENMETRO
         }
 
         /// <summary>
-        /// Delete an event associated to a key
+        /// Delete an event associated to a VTer and a key
         /// </summary>
+        /// <param name="vt_id">VTer ID</param>
         /// <param name="key">Access ID</param>
         /// <returns>Success</returns>
-        public bool DeleteEvent(int key)
+        public bool DeleteEvent(int vt_id, int key)
         {
             SQLiteCommand cmd = conn.CreateCommand();
-            // Only the key is matched, so a key that exists under several VTer IDs is deleted for
-            // all of them.
-            cmd.CommandText = "DELETE FROM vt_event WHERE key=" + key.ToString();
+            cmd.CommandText = "DELETE FROM vt_event WHERE vt_id = @vt_id AND key=" + key.ToString();
+            cmd.Parameters.AddWithValue("vt_id", vt_id);
 
             return cmd.ExecuteNonQuery() > 0;
         }
@@ -125,11 +125,13 @@ namespace IxriTec.Aldario.FENMETRO
         /// <summary>
         /// Delete all events in VTer
         /// </summary>
+        /// <param name="vt_id">VTer ID</param>
         /// <returns>Success</returns>
-        public bool DeleteAllEvents()
+        public bool DeleteAllEvents(int vt_id)
         {
             SQLiteCommand cmd = conn.CreateCommand();
-            cmd.CommandText = "DELETE FROM vt_event";
+            cmd.CommandText = "DELETE FROM vt_event WHERE vt_id = @vt_id";
+            cmd.Parameters.AddWithValue("vt_id", vt_id);
 
             // Returns false when the table was already empty, since no rows were affected.
             return cmd.ExecuteNonQuery() > 0;

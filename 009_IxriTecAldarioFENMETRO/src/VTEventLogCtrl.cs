@@ -30,9 +30,9 @@ namespace IxriTec.Aldario.FENMETRO
         public LogItem[] GetAll(int vt_id)
         {
             SQLiteCommand cmd = conn.CreateCommand();
-            // The query has no vt_id filter, so rows of every VTer are returned; the vt_id column
-            // ends up in Log.
-            cmd.CommandText = "SELECT vt_id, time, user_id, key, access FROM vt_event_log";
+            // Only the rows of this VTer are returned; the vt_id column ends up in Log.
+            cmd.CommandText = "SELECT vt_id, time, user_id, key, access FROM vt_event_log WHERE vt_id = @vt_id";
+            cmd.Parameters.AddWithValue("vt_id", vt_id);
 
             SQLiteDataReader rd = cmd.ExecuteReader();
             List<LogItem> logItems = new List<LogItem>();
@@ -81,8 +81,9 @@ namespace IxriTec.Aldario.FENMETRO
         public void DeleteAll(int vt_id)
         {
             SQLiteCommand cmd = conn.CreateCommand();
-            // The delete has no vt_id filter and empties the log of every VTer.
-            cmd.CommandText = "DELETE FROM vt_event_log";
+            // Only the log of this VTer is emptied.
+            cmd.CommandText = "DELETE FROM vt_event_log WHERE vt_id = @vt_id";
+            cmd.Parameters.AddWithValue("vt_id", vt_id);
 
            cmd.ExecuteNonQuery();
         }

@@ -176,7 +176,7 @@ namespace IxriTec.Aldario.FENMETRO
 
         public virtual long GetUserSchedule(string _idUser) { return storeDevice.GetUserSchedule(_idUser); }
 
-        public virtual void DeleteSchedules(long _id) { storeDevice.DeleteAllSchedules(); }
+        public virtual void DeleteSchedules(long _id) { storeDevice.DeleteSchedule(_id); }
 
         public virtual Fingerprints[] GetUserFingerprints(string _idUser) { return storeDevice.GetUserFingerprints(_idUser); }
 

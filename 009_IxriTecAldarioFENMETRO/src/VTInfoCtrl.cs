@@ -110,8 +110,7 @@ namespace IxriTec.Aldario.FENMETRO
             }
         }
         /// <summary>
-        /// The UPDATE has no WHERE clause, so it rewrites every row of vt, including their ids, and
-        /// leaves the images as they are.
+        /// Rewrites the row of this terminal's id and leaves its image as it is.
         /// </summary>
         public bool UpdateNotBackground(VTInfo info)
         {
@@ -119,7 +118,8 @@ namespace IxriTec.Aldario.FENMETRO
             try
             {
                 cmd = conn.CreateCommand();
-                cmd.CommandText = "UPDATE vt SET id=" + info.id.ToString() + ", driver=@driver, ip=@ip, port=" + info.port.ToString();
+                cmd.CommandText = "UPDATE vt SET id=" + info.id.ToString() + ", driver=@driver, ip=@ip, port=" + info.port.ToString() + " WHERE id = @id";
+                cmd.Parameters.AddWithValue("id", info.id);
                 cmd.Parameters.AddWithValue("driver", info.driver ?? "");
                 cmd.Parameters.AddWithValue("ip", info.ip ?? "");
                 return cmd.ExecuteNonQuery() > 0;

@@ -33,7 +33,7 @@ namespace IxriTec.Aldario.FENMETRO
         public virtual void Restart() { netDevice.Restart(); }
         public virtual void Escape() { netDevice.Escape(); }
         public virtual string GetFirmwareVersion() { return netDevice.GetFirmwareVersion(); }
-        public virtual void SetIP(string _ip) { netDevice.SwitchOff(); }
+        public virtual void SetIP(string _ip) { netDevice.SetIP(_ip); }
         #endregion
     }
 }

@@ -77,12 +77,9 @@ namespace IxriTec.Aldario.FENMETRO
 
         public EventRecord[] GetEvents() { return vtEventCtrl.GetAll(vt.id); }
 
-        /// <summary>
-        /// These two calls pass no terminal id, unlike the other event calls.
-        /// </summary>
-        public virtual bool DeleteEvent(int _key) { return vtEventCtrl.DeleteEvent(_key); }
+        public virtual bool DeleteEvent(int _key) { return vtEventCtrl.DeleteEvent(vt.id, _key); }
 
-        public virtual bool DeleteAllEvents() { return vtEventCtrl.DeleteAllEvents(); }
+        public virtual bool DeleteAllEvents() { return vtEventCtrl.DeleteAllEvents(vt.id); }
         #endregion
 
 

@@ -114,6 +114,7 @@ public class VirtualTerminal : IVT, ILoggerDevice
         catch (Exception err)
         {
             tracer.TraceEvent(TraceEventType.Critical, 0, "VirtualTerminal.ctor: Error while recovering VT info: " + err?.ToString());
+            newConn.Close();
             throw new Exception("Error while recovering VT info");
         }
         try
@@ -165,6 +166,7 @@ public class VirtualTerminal : IVT, ILoggerDevice
         catch (Exception err)
         {
             tracer.TraceEvent(TraceEventType.Critical, 0, "VirtualTerminal.ctor: Error while loading VTImpl: {0}", err.ToString());
+            newConn.Close();
             throw new Exception("Error while loading VTImpl");
         }
 

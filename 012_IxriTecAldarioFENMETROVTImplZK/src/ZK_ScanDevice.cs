@@ -103,14 +103,15 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
 
         public void StartScan(ScanMode mode)
         {
-            // The mode is set before capture begins so engine_OnCapture sees the new mode.
+            // The mode is set before capture begins so engine_OnCapture sees the new mode, and an
+            // enrolment counts its captures from zero.
+            enroll_number = 0;
             scannerState.Start(mode);
             engine.BeginCapture();
         }
 
         public void CancelScan()
         {
-            // This is the only place that zeroes the enrollment count.
             enroll_number = 0;
             scannerState.Stop();
             engine.CancelCapture();

@@ -87,8 +87,10 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
 
       dicUsers.Remove(_id);
 
-      // A user with no templates has no entry in this map, so this lookup throws for them.
-      var idsTemp = dicTempIDsByUserID[_id];
+      // A user with no templates has no entry in this map, and nothing more to remove.
+      List<int> idsTemp;
+      if (!dicTempIDsByUserID.TryGetValue(_id, out idsTemp))
+        return true;
 
       dicTempIDsByUserID.Remove(_id);
 

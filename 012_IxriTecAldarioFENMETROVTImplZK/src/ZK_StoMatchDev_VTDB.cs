@@ -120,10 +120,11 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         public void CreateUser(User _user, Fingerprints[] _fingers)
         {
             // The notifier is paused around the store write so this write does not also reach
-            // Update, which would add the same templates to the cache a second time.
+            // Update, which would add the same templates to the cache a second time. It resumes
+            // even when the write throws.
             dbChangesNotifier.Stop();
-            vtStore.CreateUser(_user, _fingers);
-            dbChangesNotifier.Start();
+            try { vtStore.CreateUser(_user, _fingers); }
+            finally { dbChangesNotifier.Start(); }
             // The cache is filled from _fingers as passed, not re-read from the store.
             RecordUserInZKDB(_user.ID, _fingers);
         }
@@ -148,8 +149,9 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         public bool DeleteUser(string _id)
         {
             dbChangesNotifier.Stop();
-            bool ret = vtStore.DeleteUser(_id);//Delete user finger data
-            dbChangesNotifier.Start();
+            bool ret;
+            try { ret = vtStore.DeleteUser(_id); }//Delete user finger data
+            finally { dbChangesNotifier.Start(); }
             // The cache is only changed when the store reports the delete.
             if (!ret)
                 return false;
@@ -185,8 +187,8 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
             // ids would collide with old keys.
             zkDatabse.Clear();//Delete ZK fp data
             dbChangesNotifier.Stop();
-            vtStore.DeleteAllUsers();//Delete user fingerdata
-            dbChangesNotifier.Start();
+            try { vtStore.DeleteAllUsers(); }//Delete user fingerdata
+            finally { dbChangesNotifier.Start(); }
             dicUserIDByTempID.Clear();//Clear all users data
             dicTempIDsByUserID.Clear();
             return true;
