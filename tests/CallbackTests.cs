@@ -192,8 +192,37 @@ namespace Tests
             }
             Thread.Sleep(1000);
             Assert.Equal(5, posts.Count);
-            Assert.True(Host.Client().StopRealtimeNotification(vt, url));
+
+            // A punch with its incidence is posted once.
+            var svc = Host.Client();
+            svc.RecordLog(vt, new LogItem { IDUser = "11", WorkCode = 3, Time = DateTime.Now, Access = true });
+            Touch.WaitFor(() => { lock (posts) return posts.Count == 6; });
+            Assert.Contains("workcode=3&", posts[5]);
+            Thread.Sleep(1000);
+            Assert.Equal(6, posts.Count);
+
+            // Stopping keeps the terminal's offline registration.
+            string rt = Path.Combine(Path.GetDirectoryName(Touch.DbPath), "rt.db");
+            Touch.NoAmbientTransaction();
+            using (var conn = new System.Data.SQLite.SQLiteConnection("Data Source=" + rt + ";"))
+            {
+                conn.Open();
+                new System.Data.SQLite.SQLiteCommand("INSERT INTO RT_DEVICES (id_device, time, url, id_event, type) VALUES ('driver=vtlite', '260101000000', '', 0, 1)", conn).ExecuteNonQuery();
+                Assert.True(svc.StopRealtimeNotification(vt, url));
+                Assert.Equal(1L, new System.Data.SQLite.SQLiteCommand("SELECT COUNT(*) FROM RT_DEVICES WHERE type = 1", conn).ExecuteScalar());
+            }
             listener.Close();
+        }
+
+        [Fact]
+        public void AVerificationForEnrolmentReachesTheClientsAttachedForIt()
+        {
+            Assert.True(ex.AttachFor(new[] { Notification.UserSucces }));
+            ex.ScanForIdentify(vt);
+            Touch.Finger("ann-left-thumb");
+            Touch.WaitFor(() => cb.Count == 1);
+            Assert.Equal("id:-1", cb.Got[0]);
+            Abort(ex);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.ServiceModel;
 using System.Threading;
 using DalbeNix;
 using IxriTec.Core;
@@ -47,9 +48,16 @@ namespace Tests
         [Fact]
         public void Users()
         {
-            svc.CreateUser(vt, new User { ID = "1", Name = "Ann", Enabled = true }, Finger("ann"));
+            svc.CreateUser(vt, new User { ID = "1", Name = "Ann", Enabled = true, Password = "pw" }, Finger("ann"));
             svc.CreateUser(vt, new User { ID = "2", Name = "Bob" }, Finger("bob"));
             Assert.Equal("Ann", svc.GetUser(vt, "1").Name);
+            // The administration client's login: the password is compared on the service.
+            var login = svc.Login(vt, "1", "pw");
+            Assert.Equal("Ann", login.Name);
+            Assert.Null(login.Password);
+            Assert.Null(svc.Login(vt, "1", "wrong").ID);
+            // A creation that fails reaches the caller.
+            Assert.Throws<FaultException>(() => svc.CreateUser(new RemoteDevice { ID = "driver=nosuch" }, new User { ID = "3" }, Finger("cid")));
             Assert.Equal(new[] { "1", "2" }, svc.GetUsers(vt).Select(u => u.ID).OrderBy(i => i));
             Assert.Equal(2, svc.GetUsersCount(vt));
             Assert.Equal(2, svc.GetTemplatesCount(vt));

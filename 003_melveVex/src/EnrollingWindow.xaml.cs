@@ -160,7 +160,7 @@ namespace melveVex
 		private void AppendInfoText(string text) 
 		{
 			textFPInfo.AppendText(text);
-			textFPInfo.ScrollToLine(textFPInfo.GetLastVisibleLineIndex());
+			textFPInfo.ScrollToEnd();
 		}
 
 		

@@ -56,8 +56,9 @@ namespace melveVex
 				return;
 			}
 			
-			IxriTec.Core.User user = client.GetUser(device, textId.Text);
-			if (user.Password != textPass.Text)
+			// The service compares the password; it answers with no user when they differ.
+			IxriTec.Core.User user = client.Login(device, textId.Text, textPass.Text);
+			if (user.ID == null)
 			{
 				tryCount++;
 				if (tryCount == TRY_LIMIT)

@@ -74,6 +74,13 @@ namespace DalbeNix
         [OperationContract]
         User GetUser(RemoteDevice _device, string userID);
 
+        /// <summary>
+        /// The password is compared on the service: the user comes back without it when it
+        /// matches, and a default user (null ID) otherwise.
+        /// </summary>
+        [OperationContract]
+        User Login(RemoteDevice _device, string userID, string password);
+
         [OperationContract]
         User[] GetUsers(RemoteDevice _device);
 

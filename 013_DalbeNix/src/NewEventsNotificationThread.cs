@@ -106,8 +106,9 @@ namespace DalbeNix
             this.stopThread = true;
             this.semaphore.Release();
 
-            // Wait until thread is joined, up to 2 seconds.
-            this.thread.Join(2000);
+            // Wait until thread is joined, up to 2 seconds; a thread never started has nothing to join.
+            if (this.thread.ThreadState != System.Threading.ThreadState.Unstarted)
+                this.thread.Join(2000);
         }
 
         /// <summary>

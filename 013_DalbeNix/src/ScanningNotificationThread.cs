@@ -27,8 +27,8 @@ namespace DalbeNix
         private Semaphore semaphore;
         private Boolean stopThread;
 
-        // Scanners queue
-        private Queue<IScannerDevice> scannersQueue;
+        // Scanners queue, each with the user id it notified
+        private Queue<KeyValuePair<IScannerDevice, String>> scannersQueue;
         private Boolean disposed;
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace DalbeNix
         {
             this.tracer = tracer;
             this.eventHandler = eventHandler;
-            this.scannersQueue = new Queue<IScannerDevice>();
+            this.scannersQueue = new Queue<KeyValuePair<IScannerDevice, String>>();
             this.stopThread = false;
             // Count mirrors the queue length. Zero initial count makes WaitOne block until a
             // scanner is queued.
@@ -66,7 +66,7 @@ namespace DalbeNix
                 // Shared with the worker thread. Both sides lock the same queue object.
                 lock (this.scannersQueue)
                 {
-                    this.scannersQueue.Enqueue(scanner);
+                    this.scannersQueue.Enqueue(new KeyValuePair<IScannerDevice, String>(scanner, userId));
                 }
 
                 // Release semaphore
@@ -106,8 +106,9 @@ namespace DalbeNix
             this.stopThread = true;
             this.semaphore.Release();
 
-            // Wait until thread is joined, up to 2 seconds.
-            this.thread.Join(2000);
+            // Wait until thread is joined, up to 2 seconds; a thread never started has nothing to join.
+            if (this.thread.ThreadState != System.Threading.ThreadState.Unstarted)
+                this.thread.Join(2000);
         }
 
         /// <summary>
@@ -139,18 +140,19 @@ namespace DalbeNix
                     }
 
                     // Dequeue scanner
-                    IScannerDevice scanner;
+                    KeyValuePair<IScannerDevice, String> item;
                     lock (this.scannersQueue)
                     {
-                        scanner = this.scannersQueue.Dequeue();
+                        item = this.scannersQueue.Dequeue();
                     }
+                    IScannerDevice scanner = item.Key;
 
                     tracer.TraceInformation("ScanningNotificationThread.Run: Scanner reference dequeued. Calling event handler(scanner running={0}, time={1})...",
                         scanner.IsRunning(),
                         DateTime.Now.Ticks);
 
                     // Call event handler
-                    this.eventHandler(scanner, null);
+                    this.eventHandler(scanner, item.Value);
                 }
                 catch (Exception ex)
                 {

@@ -27,8 +27,8 @@ namespace DalbeNix
         private Semaphore semaphore;
         private Boolean stopThread;
 
-        // Display queue
-        private Queue<IScannerDevice> displayQueue;
+        // Display queue: each scanner with the details of its event
+        private Queue<Tuple<IScannerDevice, String, Int32, DateTime, Boolean>> displayQueue;
         private Boolean disposed;
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace DalbeNix
         {
             this.tracer = tracer;
             this.eventHandler = eventHandler;
-            this.displayQueue = new Queue<IScannerDevice>();
+            this.displayQueue = new Queue<Tuple<IScannerDevice, String, Int32, DateTime, Boolean>>();
             this.stopThread = false;
             // Starts at zero so the worker blocks until the first Notify. The maximum of
             // Int32.MaxValue lets Release be called once per item without a practical limit.
@@ -67,7 +67,7 @@ namespace DalbeNix
                 // access locks the queue instance.
                 lock (this.displayQueue)
                 {
-                    this.displayQueue.Enqueue(scanner);
+                    this.displayQueue.Enqueue(Tuple.Create(scanner, idUser, workCode, time, success));
                 }
 
                 // Release semaphore
@@ -107,8 +107,9 @@ namespace DalbeNix
             this.stopThread = true;
             this.semaphore.Release();
 
-            // Wait until thread is joined, up to 2 seconds.
-            this.thread.Join(2000);
+            // Wait until thread is joined, up to 2 seconds; a thread never started has nothing to join.
+            if (this.thread.ThreadState != System.Threading.ThreadState.Unstarted)
+                this.thread.Join(2000);
         }
 
         /// <summary>
@@ -140,14 +141,17 @@ namespace DalbeNix
                     }
 
                     // Dequeue display
-                    IScannerDevice scanner;
+                    Tuple<IScannerDevice, String, Int32, DateTime, Boolean> item;
                     lock (this.displayQueue)
                     {
-                        scanner = this.displayQueue.Dequeue();
+                        item = this.displayQueue.Dequeue();
                     }
 
                     tracer.TraceInformation("SelectEventNotificationThread.Run: Scanner reference dequeued. Calling event handler(time={0})...",
                         DateTime.Now.Ticks);
+
+                    // Call event handler
+                    this.eventHandler(item.Item1, item.Item2, item.Item3, item.Item4, item.Item5);
                 }
                 catch (Exception ex)
                 {

@@ -331,12 +331,15 @@ namespace DalbeNix
 			{
 				if (rt_devices.Contains(_device))
 				{
+					// Only the registration of this type: a device can have an online and an offline one.
 					SQLiteCommand cmd = new SQLiteCommand(
-								 "DELETE FROM RT_DEVICES WHERE id_device = @id_device"
+								 "DELETE FROM RT_DEVICES WHERE id_device = @id_device AND type = @type"
 								 , connection);
 
 					cmd.Parameters.Add("id_device", System.Data.DbType.String);
 					cmd.Parameters["id_device"].Value = _device.Id_device;
+					cmd.Parameters.Add("type", System.Data.DbType.Int32);
+					cmd.Parameters["type"].Value = _device.Type;
 
 					cmd.ExecuteNonQuery();
 					rt_devices = new RT_DeviceCollection(this);
@@ -443,15 +446,19 @@ namespace DalbeNix
 
 			public bool DeleteEvent
 				(
-					int _id_event
+					int _id_event,
+					string _id_device
 				)
 			{
+				// Event numbers are counted per device, so the device is part of the key.
 				SQLiteCommand cmd = new SQLiteCommand(
-							 "DELETE FROM RT_EVENTS WHERE id_event = @id_event"
+							 "DELETE FROM RT_EVENTS WHERE id_event = @id_event AND id_device = @id_device"
 							 , connection);
 
 				cmd.Parameters.Add("id_event", System.Data.DbType.Int32);
 				cmd.Parameters["id_event"].Value = _id_event;
+				cmd.Parameters.Add("id_device", System.Data.DbType.String);
+				cmd.Parameters["id_device"].Value = _id_device;
 
 				cmd.ExecuteNonQuery();
 				rt_events = new RT_EventCollection(this);
@@ -503,6 +510,7 @@ namespace DalbeNix
 
 						Items.Add(rt_device);
 					}
+					reader.Close();
 					cmd.Dispose();
 				}
 
@@ -626,6 +634,7 @@ namespace DalbeNix
 
 						Items.Add(rt_event);
 					}
+					reader.Close();
 					cmd.Dispose();
 				}
 
@@ -778,7 +787,11 @@ namespace DalbeNix
 		{
 			while (true)
 			{
-				foreach (RealtimeInfo rt in rtNotifScans.Values)
+				// A copy: request threads start and stop realtime notification meanwhile.
+				List<RealtimeInfo> rts;
+				lock (rtNotifScans)
+					rts = new List<RealtimeInfo>(rtNotifScans.Values);
+				foreach (RealtimeInfo rt in rts)
 				{
 					rt.Notify();
 				}
@@ -913,9 +926,12 @@ namespace DalbeNix
             {
                 tracer.TraceInformation("StartRealtimeNotification(device={0}, url={1}): Calling...", _device.ID, url);
 				IScannerDevice _scanner = GetValidDevice<IScannerDevice>(_device.ID);
-                if (!rtNotifScans.ContainsKey(_scanner))
+                RealtimeInfo rtInfo = null;
+                lock (rtNotifScans)
+                    if (!rtNotifScans.ContainsKey(_scanner))
+                        rtNotifScans[_scanner] = rtInfo = new RealtimeInfo(tracer, _device, _scanner, url);
+                if (rtInfo != null)
                 {
-                    rtNotifScans[_scanner] = new RealtimeInfo(tracer, _device, _scanner, url);
 
 
 					RT_Device rt = new RT_Device(
@@ -935,7 +951,7 @@ namespace DalbeNix
 					// Send previous events to new registered realtime device
 					if(database.Rt_events.Count > 0)
 
-						rtNotifScans[_scanner].Notify();
+						rtInfo.Notify();
 				}
 					
 
@@ -956,7 +972,10 @@ namespace DalbeNix
             {
                 tracer.TraceInformation("StopRealtimeNotification(device={0}, url={1}): Calling...", _device.ID, url);
 				IScannerDevice _scanner = GetValidDevice<IScannerDevice>(_device.ID);
-                if (rtNotifScans.ContainsKey(_scanner))
+                bool registered;
+                lock (rtNotifScans)
+                    registered = rtNotifScans.ContainsKey(_scanner);
+                if (registered)
 				{
 					_scanner.CancelScan();
 					Thread.Sleep(1000);
@@ -965,14 +984,18 @@ namespace DalbeNix
 						if(item.Type==0)//Only delet de urls 
 						{
 							database.DeleteDevice(item);
-							rtNotifScans.Remove(_scanner);
+							lock (rtNotifScans)
+								rtNotifScans.Remove(_scanner);
 							// Undoes what the RealtimeInfo of the start subscribed.
-							_scanner.Scanned -= OnScannedRealtime;
-							_scanner.SelectionEvents -= OnScannedIncidenciesRealtime;
+							_scanner.Scanned -= scanNotifThread.Notify;
+							_scanner.SelectionEvents -= selectEventsNotifThread.Notify;
 						}
 					}	
 				// Now we must check if one terminal without realtime url request its scanning mode
-				foreach (IDevice item in clientsByDevice.Keys)
+				List<IDevice> cached;
+				lock (devicesAccess)
+					cached = new List<IDevice>(clientsByDevice.Keys);
+				foreach (IDevice item in cached)
 					{
 						if (item is VirtualTerminal)
 						{
@@ -1012,7 +1035,10 @@ namespace DalbeNix
         {
             if(device is IScannerDevice)
             {
+                // Removed first: a realtime start may have subscribed them already.
+                (device as IScannerDevice).Scanned -= scanNotifThread.Notify;
                 (device as IScannerDevice).Scanned += scanNotifThread.Notify;
+				(device as IScannerDevice).SelectionEvents -= selectEventsNotifThread.Notify;
 				(device as IScannerDevice).SelectionEvents += selectEventsNotifThread.Notify;
 			}
         }
@@ -1032,10 +1058,11 @@ namespace DalbeNix
 				RealtimeInfo _rtInfo = null;
                 if (scanner != null)
                 {
-                    if (!rtNotifScans.TryGetValue(scanner, out _rtInfo))
-					{
-						return;
-					}
+                    lock (rtNotifScans)
+                        if (!rtNotifScans.TryGetValue(scanner, out _rtInfo))
+						{
+							return;
+						}
 					database.AddEvent(_rtInfo.Device.ID, _userId, 0, _userId == null ? 0 : 1, 0, -1, DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"));
 					if (online)
 						_rtInfo.Notify();
@@ -1059,10 +1086,11 @@ namespace DalbeNix
 				RealtimeInfo _rtInfo = null;
 				if (scanner != null)
 				{
-					if (!rtNotifScans.TryGetValue(scanner, out _rtInfo))
-					{
-						return;
-					}
+					lock (rtNotifScans)
+						if (!rtNotifScans.TryGetValue(scanner, out _rtInfo))
+						{
+							return;
+						}
 					RT_Device rtDevice = null;
 					foreach (RT_Device item in database.Rt_devices[_rtInfo.Device.ID])
 					{
@@ -1184,6 +1212,24 @@ namespace DalbeNix
             }
         }
 
+        public User Login(RemoteDevice _device, string userID, string password)
+        {
+            try
+            {
+                tracer.TraceInformation("Login(device={0}, userId={1}): Calling...", _device.ID, userID);
+                User user = GetValidDevice<IStoreDevice>(_device.ID).GetUser(userID);
+                if (user.ID == null || user.Password != password)
+                    return default(User);
+                user.Password = null;
+                return user;
+            }
+            catch (Exception e)
+            {
+                tracer.TraceEvent(TraceEventType.Error, 0, "Login: {0}", e.ToString());
+                return default(User);
+            }
+        }
+
         public User[] GetUsers(RemoteDevice _device)
         {
             try
@@ -1222,6 +1268,7 @@ namespace DalbeNix
             catch (Exception e)
             {
                 tracer.TraceEvent(TraceEventType.Error, 0, "CreateUser: {0}", e.ToString());
+                throw;
             }
         }
 
@@ -1235,6 +1282,7 @@ namespace DalbeNix
             catch (Exception e)
             {
                 tracer.TraceEvent(TraceEventType.Error, 0, "CreateUsers: {0}", e.ToString());
+                throw;
             }
         }
 
@@ -1921,8 +1969,12 @@ namespace DalbeNix
 					scanner = _scanner;
 					if (scanner != null)
 					{
-						scanner.Scanned += OnScannedRealtime;
-						scanner.SelectionEvents += OnScannedIncidenciesRealtime;
+						// Through the notification threads, which the servant may have subscribed
+						// already: each scan is handled once.
+						scanner.Scanned -= scanNotifThread.Notify;
+						scanner.Scanned += scanNotifThread.Notify;
+						scanner.SelectionEvents -= selectEventsNotifThread.Notify;
+						scanner.SelectionEvents += selectEventsNotifThread.Notify;
 					}
 				}
 			}
@@ -1984,10 +2036,6 @@ namespace DalbeNix
 
 						}
 					}
-					foreach (int item in eventsEmesos)
-					{
-						database.DeleteEvent(item);
-					}
 					online = true;
 					if (reconnect.ThreadState == System.Threading.ThreadState.Running)
 						reconnect.Abort();
@@ -2003,6 +2051,11 @@ namespace DalbeNix
 				}
                 finally
 				{
+					// The events sent are deleted even when a later request fails, so none is sent twice.
+					foreach (int item in eventsEmesos)
+					{
+						database.DeleteEvent(item, device.ID);
+					}
 					if (_responseReader != null) _responseReader.Close();
 					if (_responseStream != null) _responseStream.Close();
 					if (_response != null) _response.Close();

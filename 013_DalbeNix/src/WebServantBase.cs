@@ -47,6 +47,9 @@ namespace DalbeNix
         protected static Dictionary<IDevice, List<IContextChannel>> clientsByDevice;
         protected static Dictionary<IContextChannel, List<IDevice>> devicesByClient;
 
+        // Guards the four maps above, which the sessions and notification threads share.
+        protected static readonly object devicesAccess = new object();
+
         // The devices this servant has hooked its handlers to; the servants share the cache above.
         HashSet<IDevice> hookedDevices = new HashSet<IDevice>();
 
@@ -77,74 +80,77 @@ namespace DalbeNix
 
         protected T GetDevice<T>(string _connection_string)
         {            
-            ConnectionStringHandler connStrHandler = new ConnectionStringHandler(_connection_string);
-            string connStr = connStrHandler.ToString();
-
-            IDevice device = null;
-            bool isNewDevice = false;
-
-            // Devices are cached by the normalised connection string, so two spellings of the same
-            // string share one device instance.
-            if (!devices.TryGetValue(connStr, out device))
+            lock (devicesAccess)
             {
-                device = factory.GetDevice(connStrHandler);
-                if (device == null)
+                ConnectionStringHandler connStrHandler = new ConnectionStringHandler(_connection_string);
+                string connStr = connStrHandler.ToString();
+
+                IDevice device = null;
+                bool isNewDevice = false;
+
+                // Devices are cached by the normalised connection string, so two spellings of the same
+                // string share one device instance.
+                if (!devices.TryGetValue(connStr, out device))
                 {
-                    tracer.TraceEvent(TraceEventType.Error, 0, "GetDevice<{0}>: Call to \"DeviceFactory.GetDevice\" failed.", typeof(T).Name);
-                    throw new Exception(string.Format("GetDevice<{0}>: Call to \"DeviceFactory.GetDevice\" failed.", typeof(T).Name));
+                    device = factory.GetDevice(connStrHandler);
+                    if (device == null)
+                    {
+                        tracer.TraceEvent(TraceEventType.Error, 0, "GetDevice<{0}>: Call to \"DeviceFactory.GetDevice\" failed.", typeof(T).Name);
+                        throw new Exception(string.Format("GetDevice<{0}>: Call to \"DeviceFactory.GetDevice\" failed.", typeof(T).Name));
+                    }
+
+                    isNewDevice = true;
                 }
 
-                isNewDevice = true;
-            }
-
-            // The type check runs before caching, so a device of the wrong type is never stored
-            // and the factory builds it again on the next call.
-            if (!(device is T))
-            {
-                tracer.TraceEvent(TraceEventType.Error, 0, "GetDevice<{0}>: Device does not implement interface.", typeof(T).Name);
-                throw new Exception(string.Format("GetDevice<{0}>: Device does not implement interface.", typeof(T).Name));
-            }
-
-            // Both maps are filled together, so devices and deviceIds always hold the same pairs
-            // in opposite directions.
-            if (isNewDevice)
-            {
-                devices.Add(connStr, device);
-                deviceIds.Add(device, connStr);
-            }
-
-            List<IContextChannel> clients = null;
-            if (!clientsByDevice.TryGetValue(device, out clients))
-            {
-                clients = new List<IContextChannel>();
-                clientsByDevice.Add(device, clients);
-            }
-
-            // Calls made outside a service operation have no channel, so the device is cached but
-            // tied to no client.
-            if (OperationContext.Current != null)
-            {
-                IContextChannel channel = OperationContext.Current.Channel;
-                if (!clients.Contains(channel))
-                    clients.Add(channel);
-
-                List<IDevice> thisDevices = null;
-                if (!devicesByClient.TryGetValue(channel, out thisDevices))
+                // The type check runs before caching, so a device of the wrong type is never stored
+                // and the factory builds it again on the next call.
+                if (!(device is T))
                 {
-                    thisDevices = new List<IDevice>();
-                    devicesByClient.Add(channel, thisDevices);
+                    tracer.TraceEvent(TraceEventType.Error, 0, "GetDevice<{0}>: Device does not implement interface.", typeof(T).Name);
+                    throw new Exception(string.Format("GetDevice<{0}>: Device does not implement interface.", typeof(T).Name));
                 }
 
-                if (!thisDevices.Contains(device))
-                    thisDevices.Add(device);
+                // Both maps are filled together, so devices and deviceIds always hold the same pairs
+                // in opposite directions.
+                if (isNewDevice)
+                {
+                    devices.Add(connStr, device);
+                    deviceIds.Add(device, connStr);
+                }
+
+                List<IContextChannel> clients = null;
+                if (!clientsByDevice.TryGetValue(device, out clients))
+                {
+                    clients = new List<IContextChannel>();
+                    clientsByDevice.Add(device, clients);
+                }
+
+                // Calls made outside a service operation have no channel, so the device is cached but
+                // tied to no client.
+                if (OperationContext.Current != null)
+                {
+                    IContextChannel channel = OperationContext.Current.Channel;
+                    if (!clients.Contains(channel))
+                        clients.Add(channel);
+
+                    List<IDevice> thisDevices = null;
+                    if (!devicesByClient.TryGetValue(channel, out thisDevices))
+                    {
+                        thisDevices = new List<IDevice>();
+                        devicesByClient.Add(channel, thisDevices);
+                    }
+
+                    if (!thisDevices.Contains(device))
+                        thisDevices.Add(device);
+                }
+
+                // OnNewDevice runs only after the maps are filled, once per device instance and servant,
+                // so each servant hooks the device whichever servant created it, never twice.
+                if (hookedDevices.Add(device))
+                    OnNewDevice(device);
+
+                return (T)device;
             }
-
-            // OnNewDevice runs only after the maps are filled, once per device instance and servant,
-            // so each servant hooks the device whichever servant created it, never twice.
-            if (hookedDevices.Add(device))
-                OnNewDevice(device);
-
-            return (T)device;
         }
 
         /// <summary>
@@ -168,37 +174,40 @@ namespace DalbeNix
         /// </summary>
         protected void RemoveDevice(IDevice device)
         {
-            string deviceId;
-            if (!deviceIds.TryGetValue(device, out deviceId))
+            lock (devicesAccess)
             {
-                tracer.TraceInformation("RemoveDevice: Removing device from dictionary");
-                return;
+                string deviceId;
+                if (!deviceIds.TryGetValue(device, out deviceId))
+                {
+                    tracer.TraceInformation("RemoveDevice: Removing device from dictionary");
+                    return;
+                }
+
+                devices.Remove(deviceId);
+                deviceIds.Remove(device);
+
+                List<IContextChannel> contexts;
+                if (!clientsByDevice.TryGetValue(device, out contexts))
+                    return;
+
+                // Assumes every channel in the device's client list still has an entry in
+                // devicesByClient, otherwise the indexer throws.
+                foreach (IContextChannel context in contexts)
+                    devicesByClient[context].Remove(device);
+
+                clientsByDevice.Remove(device);
+
+                if (device is INetDevice)
+                    (device as INetDevice).Disconnect();
+                if (device is IDisposable)
+                    (device as IDisposable).Dispose();
             }
-
-            devices.Remove(deviceId);
-            deviceIds.Remove(device);
-
-            List<IContextChannel> contexts;
-            if (!clientsByDevice.TryGetValue(device, out contexts))
-                return;
-
-            // Assumes every channel in the device's client list still has an entry in
-            // devicesByClient, otherwise the indexer throws.
-            foreach (IContextChannel context in contexts)
-                devicesByClient[context].Remove(device);
-
-            clientsByDevice.Remove(device);
-
-            if (device is INetDevice)
-                (device as INetDevice).Disconnect();
-            if (device is IDisposable)
-                (device as IDisposable).Dispose();
         }
 
         /// <summary>
         /// Args must match the notification: a ClientChangeInfo for ClientRecordChange and a
-        /// string, or null, for Identification and EnrollSuccess. UserSucces has no case, so it
-        /// never reaches the client.
+        /// string, or null, for Identification, EnrollSuccess and UserSucces, which reaches the
+        /// client as an identification.
         /// </summary>
         protected override void Notify(IWebClient callback, Notification notif, object args)
         {
@@ -230,6 +239,10 @@ namespace DalbeNix
                 case Notification.NewEvents:
                     callback.NotifyNewEvents();
                     break;
+
+                case Notification.UserSucces:
+                    callback.NotifyIdentification((string)args);
+                    break;
             }
         }
 
@@ -256,32 +269,35 @@ namespace DalbeNix
         /// </summary>
         protected virtual void ProcessClientDetach(NotificationService.ServantBase<Notification, IWebClient>.ClientInfo clientInfo, Notification[] notifs)
         {
-            List<IDevice> devicesThisClient = null;
-            if (!devicesByClient.TryGetValue(clientInfo.Channel, out devicesThisClient))
+            lock (devicesAccess)
             {
-                tracer.TraceEvent(TraceEventType.Error, 0, "ProcessClientDetach: Client({0}) without a device.", clientInfo.ToString());
-                return;
-            }
-
-            // The client entry is removed before the loop, so a second detach for the same channel
-            // only traces an error.
-            devicesByClient.Remove(clientInfo.Channel);
-
-            foreach (IDevice device in devicesThisClient)
-            {
-                List<IContextChannel> clients = clientsByDevice[device];
-                if (clients != null && clients.Remove(clientInfo.Channel) && clients.Count == 0)
+                List<IDevice> devicesThisClient = null;
+                if (!devicesByClient.TryGetValue(clientInfo.Channel, out devicesThisClient))
                 {
-                    clientsByDevice.Remove(device);
+                    tracer.TraceEvent(TraceEventType.Error, 0, "ProcessClientDetach: Client({0}) without a device.", clientInfo.ToString());
+                    return;
+                }
 
-                    if (device is IDisposable)
-                        (device as IDisposable).Dispose();
+                // The client entry is removed before the loop, so a second detach for the same channel
+                // only traces an error.
+                devicesByClient.Remove(clientInfo.Channel);
 
-                    // Unlike RemoveDevice, this path disposes the device without calling
-                    // Disconnect first.
-                    string connStr = deviceIds[device];
-                    devices.Remove(connStr);
-                    deviceIds.Remove(device);
+                foreach (IDevice device in devicesThisClient)
+                {
+                    List<IContextChannel> clients = clientsByDevice[device];
+                    if (clients != null && clients.Remove(clientInfo.Channel) && clients.Count == 0)
+                    {
+                        clientsByDevice.Remove(device);
+
+                        if (device is IDisposable)
+                            (device as IDisposable).Dispose();
+
+                        // Unlike RemoveDevice, this path disposes the device without calling
+                        // Disconnect first.
+                        string connStr = deviceIds[device];
+                        devices.Remove(connStr);
+                        deviceIds.Remove(device);
+                    }
                 }
             }
         }

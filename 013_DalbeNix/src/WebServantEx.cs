@@ -108,28 +108,30 @@ namespace DalbeNix
                             {
                                 tracer.TraceInformation("ProcessScanNotification: Identifying template...");
 
-                                // Scanning restarts only after a successful identification. A
-                                // failed or template-less scan, or a non-matching device, leaves
-                                // the scanner stopped even though the trace says it restarts.
                                 if (scanner is IMatcherUsingDevice)
                                 {
                                     string newUserId = (scanner as IMatcherUsingDevice).Identify(tmpl);
                                     tracer.TraceInformation("ProcessScanNotification: userID={0}, notifying client...", newUserId);
                                     this.Notify(Notification.Identification, newUserId);
-
-                                    scanner.StartScan(ScanMode.Verification);
                                 }
                                 else
                                     tracer.TraceInformation("ProcessScanNotification: Device does not implement IMatcherUsingDevice.");
                             }
                         }
 
+                        // A failed or template-less scan, or a non-matching device, restarts
+                        // scanning as well.
                         tracer.TraceInformation("ProcessScanNotification: Restarting verification scanning...");
+                        scanner.StartScan(ScanMode.Verification);
                         break;
 
                     case ScanMode.Enrollment:
-                        tracer.TraceInformation("ProcessScanNotification: Enrolling success. Notifying...");
-                        this.Notify(Notification.EnrollSuccess, scanner.GetLastTemplate());
+                        // A failed enrolment has no template to hand on.
+                        if (scanner.GetLastResult() == ScanResult.Success)
+                        {
+                            tracer.TraceInformation("ProcessScanNotification: Enrolling success. Notifying...");
+                            this.Notify(Notification.EnrollSuccess, scanner.GetLastTemplate());
+                        }
 
                         tracer.TraceInformation("ProcessScanNotification: Restarting verification scanning...");
                         // Waits 2000 ms after sending the enrolment template before returning the
@@ -159,14 +161,15 @@ namespace DalbeNix
         }
 
         /// <summary>
-        /// Only the scan threads are stopped here. newEventsNotifThread is not stopped in this
-        /// method.
+        /// The scan threads and the new events thread are stopped here.
         /// </summary>
         protected override void Disposing()
         {
             WebServant.scanNotifThread.Stop();
 
             scanNotifThreadEx.Stop();
+
+            newEventsNotifThread.Stop();
 
             base.Disposing();
         }

@@ -116,7 +116,8 @@ namespace DalbeNix
                     device = this.GetValidDevice<IScannerDevice>("driver=vtlite");
                     // The handler is subscribed on the inherited WebServant scan thread, in
                     // addition to the handlers OnNewDevice attached when this servant first handed
-                    // the device out.
+                    // the device out. The shared device holds it once, whatever the sessions.
+                    device.Scanned -= new ScanEventHandler(WebServant.scanNotifThread.Notify);
                     device.Scanned += new ScanEventHandler(WebServant.scanNotifThread.Notify);
                 }
 
@@ -208,8 +209,9 @@ namespace DalbeNix
         #endregion
 
         /// <summary>
-        /// Cancels and disposes the scanner even when End was never called, then runs the base
-        /// shutdown.
+        /// Cancels the scanner even when End was never called, then runs the base shutdown. The
+        /// scanner is disposed only when the shared device cache no longer holds it: other
+        /// sessions may still use it.
         /// </summary>
         protected override void Disposing()
         {
@@ -219,7 +221,10 @@ namespace DalbeNix
             {
                 device.CancelScan();
 
-                if (device is IDisposable)
+                bool cached;
+                lock (devicesAccess)
+                    cached = deviceIds.ContainsKey((IDevice)device);
+                if (device is IDisposable && !cached)
                     (device as IDisposable).Dispose();
             }
 

@@ -139,6 +139,9 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Proxy.TelveMex
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IWebService/GetUser", ReplyAction="http://tempuri.org/IWebService/GetUserResponse")]
         IxriTec.Core.User GetUser(DalbeNix.RemoteDevice _device, string userID);
         
+        [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IWebService/Login", ReplyAction="http://tempuri.org/IWebService/LoginResponse")]
+        IxriTec.Core.User Login(DalbeNix.RemoteDevice _device, string userID, string password);
+        
         [System.ServiceModel.OperationContractAttribute(Action="http://tempuri.org/IWebService/GetUsers", ReplyAction="http://tempuri.org/IWebService/GetUsersResponse")]
         IxriTec.Core.User[] GetUsers(DalbeNix.RemoteDevice _device);
         

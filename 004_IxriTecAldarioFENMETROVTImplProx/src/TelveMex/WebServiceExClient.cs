@@ -243,6 +243,10 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Proxy.TelveMex {
             return base.Channel.GetUser(_device, userID);
         }
         
+        public IxriTec.Core.User Login(DalbeNix.RemoteDevice _device, string userID, string password) {
+            return base.Channel.Login(_device, userID, password);
+        }
+        
         public IxriTec.Core.User[] GetUsers(DalbeNix.RemoteDevice _device) {
             return base.Channel.GetUsers(_device);
         }
