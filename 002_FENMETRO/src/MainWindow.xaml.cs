@@ -94,8 +94,9 @@ namespace FENMETRO
             ni.Visible = true;
 
             //Positioning window on right-bottom.....
-            var workingRectangle = System.Windows.Forms.Screen.PrimaryScreen.Bounds;
-            // Places the window at the bottom-right of the primary screen's full bounds.
+            var workingRectangle = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
+            // Places the window at the bottom-right of the primary screen's working area, above
+            // the taskbar.
             this.Top = workingRectangle.Height - this.Height;
             this.Left = workingRectangle.Width - this.Width;
 
@@ -358,11 +359,26 @@ namespace FENMETRO
             lblHour.Content = string.Format("{0:HH:mm:ss}", currentDateTime);
         }
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         private BitmapSource ConvertByteArrayToBitmapSource(byte[] array)
         {
-            Drawing.Bitmap theBitmap = (Drawing.Bitmap)Drawing.Image.FromStream(new MemoryStream(array));
-
-            return Imaging.CreateBitmapSourceFromHBitmap(theBitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+            // The GDI bitmap is copied into the BitmapSource, so it, the Bitmap and the stream are
+            // released here.
+            using (MemoryStream stream = new MemoryStream(array))
+            using (Drawing.Bitmap theBitmap = (Drawing.Bitmap)Drawing.Image.FromStream(stream))
+            {
+                IntPtr hBitmap = theBitmap.GetHbitmap();
+                try
+                {
+                    return Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromEmptyOptions());
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
+            }
         }
 
         private BitmapSource LoadFromResource(string strResource)
@@ -531,7 +547,8 @@ namespace FENMETRO
             using (MemoryStream stream = new MemoryStream())
             {
                 ser.WriteObject(stream, instance);
-                return Encoding.Default.GetString(stream.ToArray());
+                // The serializer writes UTF-8.
+                return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
 
