@@ -73,19 +73,22 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 		}
 		/// <summary>
 		/// Each finger needs one or two Base64 templates. Zero throws, and three or more add
-		/// nothing. Fingers earlier in the array are already stored when a later one throws.
+		/// nothing. A finger the database rejects throws too. Fingers earlier in the array are
+		/// already stored when a later one throws.
 		/// </summary>
 		public void CreateUser(User _user, Fingerprints[] _fingers) {
 			foreach (var f in _fingers) {
+				var sts = SUPREMA.UFD_STATUS.OK;
 				if (f.Templates.Length == 0) throw new Exception("Invalid user "+_user.Name+" information: No templates for finger " + f.Finger.ToString());
 				else if (f.Templates.Length == 1) {
 					var t1 = Convert.FromBase64String(f.Templates[0]);
-					db.AddData(_user.ID, f.Finger, t1, t1.Length, null, 0, _user.Name);
+					sts = db.AddData(_user.ID, f.Finger, t1, t1.Length, null, 0, _user.Name);
 				} else if (f.Templates.Length == 2) {
 					var t1 = Convert.FromBase64String(f.Templates[0]);
 					var t2 = Convert.FromBase64String(f.Templates[1]);
-					db.AddData(_user.ID, f.Finger, t1, t1.Length, t2, t2.Length, _user.Name);
+					sts = db.AddData(_user.ID, f.Finger, t1, t1.Length, t2, t2.Length, _user.Name);
 				}
+				if (sts != SUPREMA.UFD_STATUS.OK) throw new Exception("Error while storing finger " + f.Finger.ToString() + " of user " + _user.ID + ". Status returned: " + sts.ToString());
 			}
 		}
 		public void CreateUsers(User[] _user, Fingerprints[][] _fingers) {
@@ -304,8 +307,9 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 		}
 
 		public void CreateUser(User _user, Fingerprints[] _fingers) {
-			// A duplicate ID makes Dictionary.Add throw, but by then the UserInfo constructor has
-			// already appended that user's templates to the shared array.
+			// A duplicate ID is refused before the UserInfo constructor appends that user's
+			// templates to the shared array.
+			if (dicUsers.ContainsKey(_user.ID)) throw new ArgumentException("A user with id " + _user.ID + " already exists.");
 			dicUsers.Add(_user.ID, new UserInfo(_user, _fingers, arrTemplates));
 		}
 		public void CreateUsers(User[] _user, Fingerprints[][] _fingers) {
@@ -549,11 +553,10 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 		}
 		public void CreateUser(User _user, Fingerprints[] _fingers) {
 			// Pause notifications so this write does not come back through Update and add the
-			// templates a second time. If the write throws, Start is not reached and the notifier
-			// stays stopped.
+			// templates a second time. They resume even when the write throws.
 			dbChangesNotifier.Stop();
-			vtStore.CreateUser(_user, _fingers);
-			dbChangesNotifier.Start();
+			try { vtStore.CreateUser(_user, _fingers); }
+			finally { dbChangesNotifier.Start(); }
 
 			AddTemplates(_user.ID, _fingers);
 		}
@@ -574,8 +577,9 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 		}
 		public bool DeleteUser(string _id) {
 			dbChangesNotifier.Stop();
-			var res = vtStore.DeleteUser(_id);
-			dbChangesNotifier.Start();
+			bool res;
+			try { res = vtStore.DeleteUser(_id); }
+			finally { dbChangesNotifier.Start(); }
 
 			// Memory is changed only when the database delete succeeds.
 			if (!res) return false;
@@ -584,8 +588,8 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 		}
 		public bool DeleteAllUsers() {
 			dbChangesNotifier.Stop();
-			vtStore.DeleteAllUsers();
-			dbChangesNotifier.Start();
+			try { vtStore.DeleteAllUsers(); }
+			finally { dbChangesNotifier.Start(); }
 
 			arrTemplates.Clear();
 			return true;
