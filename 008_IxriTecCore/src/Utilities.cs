@@ -14,25 +14,27 @@ namespace IxriTec.Core
         {
             try
             {
-                Ping pingSender = new Ping();
-                PingOptions options = new PingOptions();
+                using (Ping pingSender = new Ping())
+                {
+                    PingOptions options = new PingOptions();
 
-                // Use the default Ttl value which is 128,
-                // but change the fragmentation behavior.
-                options.DontFragment = true;
+                    // Use the default Ttl value which is 128,
+                    // but change the fragmentation behavior.
+                    options.DontFragment = true;
 
-                // Create a buffer of 32 bytes of data to be transmitted.
-                string data = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
-                byte[] buffer = Encoding.ASCII.GetBytes(data);
+                    // Create a buffer of 32 bytes of data to be transmitted.
+                    string data = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
+                    byte[] buffer = Encoding.ASCII.GetBytes(data);
 
-                PingReply reply;
-                // Sends the 32-byte buffer with DontFragment set.
-                reply = pingSender.Send(_ip, _timeout, buffer, options);
+                    PingReply reply;
+                    // Sends the 32-byte buffer with DontFragment set.
+                    reply = pingSender.Send(_ip, _timeout, buffer, options);
 
-                if (reply.Status == IPStatus.Success)
-                    return true;
-                
-                return false;
+                    if (reply.Status == IPStatus.Success)
+                        return true;
+                    
+                    return false;
+                }
             }
             catch
             {

@@ -41,6 +41,8 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.DP
       if (!lvtImpl.Configure(conn, lvinfo))
       {
         Console.WriteLine("Fail to configure");
+        lvtImpl.Dispose();
+        conn.Close();
         return;
       }
 
