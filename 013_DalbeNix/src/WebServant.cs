@@ -1034,14 +1034,20 @@ namespace DalbeNix
         protected override void OnNewDevice(IDevice device)
         {
             if(device is IScannerDevice)
-            {
-                // Removed first: a realtime start may have subscribed them already.
-                (device as IScannerDevice).Scanned -= scanNotifThread.Notify;
-                (device as IScannerDevice).Scanned += scanNotifThread.Notify;
-				(device as IScannerDevice).SelectionEvents -= selectEventsNotifThread.Notify;
-				(device as IScannerDevice).SelectionEvents += selectEventsNotifThread.Notify;
-			}
+                HookNotificationThreads(device as IScannerDevice);
         }
+
+		/// <summary>
+		/// The notification threads are subscribed once: each is removed first, since a realtime
+		/// start or the servant may have subscribed it already, and each scan is handled once.
+		/// </summary>
+		protected static void HookNotificationThreads(IScannerDevice scanner)
+		{
+			scanner.Scanned -= scanNotifThread.Notify;
+			scanner.Scanned += scanNotifThread.Notify;
+			scanner.SelectionEvents -= selectEventsNotifThread.Notify;
+			scanner.SelectionEvents += selectEventsNotifThread.Notify;
+		}
 
 
 		private static string user_Id = "";
@@ -1968,14 +1974,7 @@ namespace DalbeNix
 				{
 					scanner = _scanner;
 					if (scanner != null)
-					{
-						// Through the notification threads, which the servant may have subscribed
-						// already: each scan is handled once.
-						scanner.Scanned -= scanNotifThread.Notify;
-						scanner.Scanned += scanNotifThread.Notify;
-						scanner.SelectionEvents -= selectEventsNotifThread.Notify;
-						scanner.SelectionEvents += selectEventsNotifThread.Notify;
-					}
+						HookNotificationThreads(scanner);
 				}
 			}
 
