@@ -6,26 +6,26 @@ namespace DesignPatterns
 {
     internal class Subject : ISubject<IMyObserver>
     {
-        private List<IMyObserver> observs = new List<IMyObserver>();
+        private List<IMyObserver> observers = new List<IMyObserver>();
 
         public void Attach(IMyObserver observer)
         {
             // Duplicates and null are accepted; a twice-attached observer is notified twice, and a
             // null entry fails in Notify.
-            observs.Add(observer);
+            observers.Add(observer);
         }
 
         public void Detach(IMyObserver observer)
         {
             // Removes only the first matching entry.
-            observs.Remove(observer);
+            observers.Remove(observer);
         }
 
         public void Notify()
         {
             // Attaching or detaching from inside Update changes the list mid-loop, so the
             // enumerator throws InvalidOperationException.
-            foreach (var observer in observs)
+            foreach (var observer in observers)
                 observer.Update();
         }
     }
