@@ -31,8 +31,8 @@ namespace FENMETRO
         private static TraceSource tracer = new TraceSource("quariVan");
 		private string previousUserID = null;
         private ContextMenu menu;
-        private NotifyIcon ni;
-        private Dictionary<string, int> mapIndexToKey;
+        private NotifyIcon notifyIcon;
+        private Dictionary<string, int> mapMessageToKey;
         private bool mustClose;
         private bool disposed;
 
@@ -75,7 +75,7 @@ namespace FENMETRO
             {
                 lblMessage.Text = "Identifíquese...";
 
-                SetState(FENMETRO.MainWindow.State.ScanningVisible, false);
+                SetState(State.ScanningVisible, false);
             };
 
             menu = new ContextMenu();
@@ -86,12 +86,12 @@ namespace FENMETRO
             });
             //Disable menú.....
             foreach (MenuItem item in menu.MenuItems) item.Enabled = false;
-            ni = new NotifyIcon();
-            ni.Icon = quariVan.Properties.Resources.AppIcon;
-            ni.ContextMenu = menu;
-            ni.Text = Title;
-            ni.DoubleClick += actionShowClick;
-            ni.Visible = true;
+            notifyIcon = new NotifyIcon();
+            notifyIcon.Icon = quariVan.Properties.Resources.AppIcon;
+            notifyIcon.ContextMenu = menu;
+            notifyIcon.Text = Title;
+            notifyIcon.DoubleClick += actionShowClick;
+            notifyIcon.Visible = true;
 
             //Positioning window on right-bottom.....
             var workingRectangle = System.Windows.Forms.Screen.PrimaryScreen.WorkingArea;
@@ -113,7 +113,7 @@ namespace FENMETRO
                 timerForHide.Stop();
 
                 //Hide window....
-                SetState(FENMETRO.MainWindow.State.ScanningHide);
+                SetState(State.ScanningHide);
             });
             timerForHide.Interval = 10000; //10 seconds......
 
@@ -122,7 +122,7 @@ namespace FENMETRO
             this.MouseEnter += new System.Windows.Input.MouseEventHandler((x, y) => timerForHide.Stop());
             this.MouseLeave += new System.Windows.Input.MouseEventHandler((x, y) =>
             {
-                SetState(FENMETRO.MainWindow.State.ScanningHide);
+                SetState(State.ScanningHide);
             });
 
             //Load images......
@@ -136,7 +136,7 @@ namespace FENMETRO
             };
 
             //Set valid state.....
-            SetState(FENMETRO.MainWindow.State.Connecting);
+            SetState(State.Connecting);
 
             connectionThread = new System.Threading.Thread(ConnectionThreadRun);
             connectionThread.Start();
@@ -166,7 +166,7 @@ namespace FENMETRO
                 client.Close();
                 timerForClock.Dispose();
                 timerForHide.Dispose();
-                ni.Dispose();
+                notifyIcon.Dispose();
                 menu.Dispose();
             }
             catch (System.Exception) { /* Ignorando cualquier excepción......*/ }
@@ -208,7 +208,7 @@ namespace FENMETRO
 
                 // This method runs on a background thread, so the state change is posted to the
                 // dispatcher. This ScanningHide triggers CompleteConfiguration.
-                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Windows.Forms.MethodInvoker)delegate { SetState(FENMETRO.MainWindow.State.ScanningHide); });
+                Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, (System.Windows.Forms.MethodInvoker)delegate { SetState(State.ScanningHide); });
                 // Connect to the host
                 websocket.ConnectAsync();
 
@@ -232,12 +232,12 @@ namespace FENMETRO
 
         private void InnerDuplexChannel_Opened(object sender, EventArgs e)
         {
-            tracer.TraceEvent(TraceEventType.Information, 0, string.Format("Connection Opened with server."));
+            tracer.TraceEvent(TraceEventType.Information, 0, "Connection Opened with server.");
         }
 
         private void InnerDuplexChannel_Faulted(object sender, EventArgs e)
         {
-            tracer.TraceEvent(TraceEventType.Critical, 0, string.Format("Lost Connection with server."));
+            tracer.TraceEvent(TraceEventType.Critical, 0, "Lost Connection with server.");
         }
 
         private void CompleteConfiguration()
@@ -253,7 +253,7 @@ namespace FENMETRO
 
                 foreach (MenuItem item in menu.MenuItems) item.Enabled = true;
 
-                ni.Text = Title;
+                notifyIcon.Text = Title;
             }
             catch (System.Exception exception)
             {
@@ -275,7 +275,7 @@ namespace FENMETRO
             switch (state)
             {
                 case State.Connecting:
-                    ni.Text = Title + ": Conectando...";
+                    notifyIcon.Text = Title + ": Conectando...";
                     break;
                 case State.ScanningHide:
                     // Every path that hides the window records the shown user's punch here: the
@@ -286,7 +286,7 @@ namespace FENMETRO
                         // 0xFFFF is the work code recorded when no incident is selected, the same
                         // value used as the monitoring Workcode.
                         if (cboxActions.SelectedValue == null) RecordLog(lastUserID, 0xFFFF);
-                        else RecordLog(lastUserID, this.mapIndexToKey[cboxActions.SelectedValue.ToString()]);
+                        else RecordLog(lastUserID, this.mapMessageToKey[cboxActions.SelectedValue.ToString()]);
                     }
 
                     // The first hide after Connecting is posted by the connection thread once the
@@ -399,7 +399,7 @@ namespace FENMETRO
 			if (previousUserID != null)
 			{
 				if (cboxActions.SelectedValue == null) RecordLog(previousUserID, 0xFFFF);
-				else RecordLog(previousUserID, this.mapIndexToKey[cboxActions.SelectedValue.ToString()]);
+				else RecordLog(previousUserID, this.mapMessageToKey[cboxActions.SelectedValue.ToString()]);
 				previousUserID = null;
 			}
 			
@@ -424,7 +424,7 @@ namespace FENMETRO
                 lblMessage.Text = "Huella no identificada. Intentelo de nuevo.";
                 imgStatus.Source = images[(int)Led.NotConnected];
                 txtStatus.Text = "IDENTIFICACIÓN INCORRECTA";
-                SetState(FENMETRO.MainWindow.State.ScanningVisible, false);
+                SetState(State.ScanningVisible, false);
                 log.Event = VTMonitoring.Log.EventType.IDENTIFY_FAIL;
                 this.SendLogToWebSocket(user, log);
                 return;
@@ -449,7 +449,7 @@ namespace FENMETRO
                     lblMessage.Text = "Error al recuperar la información de usuario.";
                     imgStatus.Source = images[(int)Led.NotConnected];
                     txtStatus.Text = "IDENTIFICACIÓN INCORRECTA";
-                    SetState(FENMETRO.MainWindow.State.ScanningVisible, false);
+                    SetState(State.ScanningVisible, false);
                     log.Event = VTMonitoring.Log.EventType.IDENTIFY_FAIL;
                     this.SendLogToWebSocket(user, log);
                     return;
@@ -470,7 +470,7 @@ namespace FENMETRO
             lblMessage.Text = message != null && message.Length > 0 ? string.Format("{0}.", message) : string.Empty;
             imgToShow.Source = photo == null ? defaultFoto : ConvertByteArrayToBitmapSource(photo);
 
-            SetState(FENMETRO.MainWindow.State.WaitingSelection, false);
+            SetState(State.WaitingSelection, false);
             // userData.ID must parse as an int, because this line is outside the try above.
             user.Id = int.Parse(userData.ID);
             user.Code = userData.ExternalID;
@@ -556,7 +556,7 @@ namespace FENMETRO
         {
             // Keys are the incident message texts shown in the combo. SelectedValue.ToString()
             // returns that text, because no SelectedValuePath is set.
-            mapIndexToKey = new Dictionary<string, int>();
+            mapMessageToKey = new Dictionary<string, int>();
 
             EventRecord[] eventsRecord = client.GetEvents(device);
 
@@ -566,7 +566,7 @@ namespace FENMETRO
                 foreach (EventRecord eventRecord in eventsRecord)
                 {
                     // Dictionary.Add throws if two events share the same message text.
-                    mapIndexToKey.Add(eventRecord.Event.message, eventRecord.Key);
+                    mapMessageToKey.Add(eventRecord.Event.message, eventRecord.Key);
                     cboxActions.Items.Add(eventRecord.Event.message);
                 }
                 cboxActions.IsEnabled = true;
@@ -586,13 +586,13 @@ namespace FENMETRO
                 // punch. Only the tray "Cerrar" item ends the application.
                 e.Cancel = true;
 
-                SetState(FENMETRO.MainWindow.State.ScanningHide);
+                SetState(State.ScanningHide);
             }
         }
 
         private void Window_KeyUp(object sender, System.Windows.Input.KeyEventArgs e)
         {
-            if (e.Key == Key.Escape) SetState(FENMETRO.MainWindow.State.ScanningHide);
+            if (e.Key == Key.Escape) SetState(State.ScanningHide);
         }
         #endregion
 
