@@ -41,7 +41,7 @@ namespace melveVex
                 device = client.GetRemoteDevice("driver=vtlite");
                 if (device == null)
                 {
-                    tracer.TraceEvent(TraceEventType.Critical, 0, String.Format("Error while initializing: GetRemoteDevice(driver=vtlite) returned null."));
+                    tracer.TraceEvent(TraceEventType.Critical, 0, "Error while initializing: GetRemoteDevice(driver=vtlite) returned null.");
                     MessageBox.Show("An unidentified error occured. The application will end.", Title);
                     Environment.Exit(1);
                 }
@@ -65,9 +65,9 @@ namespace melveVex
                 var loginWnd = new LoginWindow(client, device);
                 loginWnd.ShowDialog();
 
-                if (!loginWnd.IsLogued)
+                if (!loginWnd.IsLoggedIn)
                 {
-                    tracer.TraceEvent(TraceEventType.Critical, 0, String.Format("Error while initializing: Login failed."));
+                    tracer.TraceEvent(TraceEventType.Critical, 0, "Error while initializing: Login failed.");
                     Environment.Exit(1);
                 }
 

@@ -13,14 +13,14 @@ namespace melveVex
 		static TraceSource tracer = new TraceSource("melveVex");
 		WebServiceExClient client;
 		DalbeNix.RemoteDevice device;
-		bool isLogued;
+		bool isLoggedIn;
 		string userName;
 		int tryCount;
 		const int TRY_LIMIT = 3;
 		
-		public bool IsLogued
+		public bool IsLoggedIn
 		{
-			get { return isLogued; }
+			get { return isLoggedIn; }
 		}
 
 		public string UserName
@@ -80,7 +80,7 @@ namespace melveVex
 			}
 			
 			userName = user.Name;
-			isLogued = true;
+			isLoggedIn = true;
 			this.Close();
 		}
 
