@@ -70,10 +70,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Proxy
 			// ConvertIPToUint does not change the comparison.
 			first = firstAdrNum & subNetNum;
 			second = secondAdrNum & subNetNum;
-			if (first == second)
-				return true;
-			else
-				return false;
+			return first == second;
 		}
 
 		private uint ConvertIPToUint(string ipAddress)
