@@ -21,17 +21,17 @@ namespace IxriTec.Aldario.DP.USBScanner
             try
             {
                 // Create the two template objects
-                DPFP.Template t1 = new DPFP.Template();
-                t1.DeSerialize(Convert.FromBase64String(template1));
+                DPFP.Template template = new DPFP.Template();
+                template.DeSerialize(Convert.FromBase64String(template1));
 
                 // The second argument must be a serialised feature set from a SCAN capture, not an
                 // enrolment template; the argument order is not symmetric.
-                DPFP.FeatureSet t2 = new DPFP.FeatureSet();
-                t2.DeSerialize(Convert.FromBase64String(template2));
+                DPFP.FeatureSet featureSet = new DPFP.FeatureSet();
+                featureSet.DeSerialize(Convert.FromBase64String(template2));
 
                 // Compare the two templates
                 Verification.Result result = new Verification.Result();
-                verificator.Verify(t2, t1, ref result);
+                verificator.Verify(featureSet, template, ref result);
 
                 return result.Verified;
             }

@@ -17,7 +17,7 @@ namespace IxriTec.Aldario.DP.USBScanner
         // LOCAL MEMBERS
         //
         private Capture capture;
-        private ReadersCollection desc;
+        private ReadersCollection readers;
         private FeatureExtraction featureExtractor;
         private DPFP.Processing.Enrollment enrollment;
         private ScannerState scannerState = new ScannerState();
@@ -30,10 +30,10 @@ namespace IxriTec.Aldario.DP.USBScanner
         public ScannerDevice()
         {
             // Check Driver Availability
-            desc = new ReadersCollection();
+            readers = new ReadersCollection();
             // An empty reader collection means no device, so construction fails instead of
             // producing an object that can never capture.
-            if (desc.Count == 0)
+            if (readers.Count == 0)
                 throw new IxriTecException(ErrorMessage.ERR_CANNOT_CONNECT);
             // Priority.Low is passed to the SDK capture object.
             capture = new Capture(Priority.Low);
@@ -235,8 +235,8 @@ namespace IxriTec.Aldario.DP.USBScanner
         {
             // Builds a fresh reader collection on each call, so a reader unplugged after
             // construction is reported as not alive.
-            desc = new ReadersCollection();
-            return (desc.Count > 0);
+            readers = new ReadersCollection();
+            return (readers.Count > 0);
         }
     }
 
