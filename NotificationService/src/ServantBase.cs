@@ -411,8 +411,8 @@ namespace NotificationService
           }
         }
         // dettach the faulted clients
-        foreach (ClientInfo v in clientsToDettach)
-          DettachForAll(v);
+        foreach (ClientInfo client in clientsToDettach)
+          DettachForAll(client);
       }
     }
     /// <summary>
