@@ -15,7 +15,7 @@ namespace Tests
     public class Host : IDisposable
     {
         public static readonly string Repo = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../.."));
-        public static readonly string ConsoleHost = Path.Combine(Repo, "007_SOLMEVIKConsoleHost/bin/Debug/net48/SOLMEVIKConsoleHost.exe");
+        public static readonly string ConsoleHost = Path.Combine(Repo, "SOLMEVIKConsoleHost/bin/Debug/net48/SOLMEVIKConsoleHost.exe");
         public Process Process;
 
         public Host()

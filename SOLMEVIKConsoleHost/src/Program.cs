@@ -53,8 +53,7 @@ namespace SOLMEVIKConsoleHost
             }
             else
             {
-                var warning = "This application is already started.";
-                MessageBox.Show(warning, "SOLMEVIKConsoleHost", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                MessageBox.Show("This application is already started.", "SOLMEVIKConsoleHost", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 Environment.Exit(1);
             }
         }

@@ -7,7 +7,7 @@ namespace SOLMEVIKConsoleHost
     {
         TraceSource tracer = new TraceSource("SOLMEVIKConsoleHost");
 
-        private WebSocketServer wssv = null;
+        private WebSocketServer webSocketServer = null;
         private Monitoring monitoring = null;
 
 
@@ -15,14 +15,14 @@ namespace SOLMEVIKConsoleHost
         {
             tracer.TraceInformation("WebSocket.StartWebSocket");
 
-            wssv = new WebSocketServer(4649);
-            wssv.AddWebSocketService<Monitoring>("/Monitoring");
+            webSocketServer = new WebSocketServer(4649);
+            webSocketServer.AddWebSocketService<Monitoring>("/Monitoring");
 
-            wssv.Start();
-            if (wssv.IsListening)
+            webSocketServer.Start();
+            if (webSocketServer.IsListening)
             {
-                tracer.TraceEvent(TraceEventType.Information, 0, "Listening on Port {0}, and providing WebSocket services:", wssv.Port);
-                foreach (var path in wssv.WebSocketServices.Paths)
+                tracer.TraceEvent(TraceEventType.Information, 0, "Listening on Port {0}, and providing WebSocket services:", webSocketServer.Port);
+                foreach (var path in webSocketServer.WebSocketServices.Paths)
                     tracer.TraceEvent(TraceEventType.Information, 0, "- {0}", path);
             }
         }
@@ -31,10 +31,10 @@ namespace SOLMEVIKConsoleHost
         {
             tracer.TraceInformation("WebSocket.StopWebSocket");
 
-            if (wssv != null)
+            if (webSocketServer != null)
             {
-                wssv.Stop();
-                wssv = null;
+                webSocketServer.Stop();
+                webSocketServer = null;
             }
         }
     }

@@ -35,17 +35,17 @@ namespace SOLMEVIKConsoleHost
                 IPs.RemoveAll(i => i.AddressFamily != AddressFamily.InterNetwork);
 
                 // Prepare the dynamic base address
-                Uri[] adrbase = new Uri[IPs.Count];
+                Uri[] baseAddresses = new Uri[IPs.Count];
                 for (int i = 0; i < IPs.Count; i++)
                 {
                     // this address with be the future base address for the service, add more address if needed
-                    adrbase[i] = new Uri(String.Format("http://{0}:8888/TelveMex", IPs[i]));
+                    baseAddresses[i] = new Uri(String.Format("http://{0}:8888/TelveMex", IPs[i]));
                 }
-                Uri[] adrbaseEx = new Uri[IPs.Count];
+                Uri[] baseAddressesEx = new Uri[IPs.Count];
                 for (int i = 0; i < IPs.Count; i++)
                 {
                     // this address with be the future base address for the service, add more address if needed
-                    adrbaseEx[i] = new Uri(String.Format("http://{0}:8888/TelveMexEx", IPs[i]));
+                    baseAddressesEx[i] = new Uri(String.Format("http://{0}:8888/TelveMexEx", IPs[i]));
                 }
 
                 // create service host
@@ -57,27 +57,27 @@ namespace SOLMEVIKConsoleHost
                 };
 
                 myServiceHosts = new List<ServiceHost>();
-                ServiceHost myNetTcpServiceHost = null;
-                ServiceHost myHttpServiceHost = null;
+                ServiceHost webServantHost = null;
+                ServiceHost webServantExHost = null;
 
                 // A host is kept only when the configuration file gives it endpoints.
                 try
                 {
-                    myNetTcpServiceHost = new ServiceHost(myWebServants[0]);
-                    if (myNetTcpServiceHost.Description.Endpoints.Count == 0)
-                        myNetTcpServiceHost = null;
+                    webServantHost = new ServiceHost(myWebServants[0]);
+                    if (webServantHost.Description.Endpoints.Count == 0)
+                        webServantHost = null;
                     else
-                        myServiceHosts.Add(myNetTcpServiceHost);
+                        myServiceHosts.Add(webServantHost);
                 }
                 catch { }
 
                 try
                 {
-                    myHttpServiceHost = new ServiceHost(myWebServants[1]);
-                    if (myHttpServiceHost.Description.Endpoints.Count == 0)
-                        myHttpServiceHost = null;
+                    webServantExHost = new ServiceHost(myWebServants[1]);
+                    if (webServantExHost.Description.Endpoints.Count == 0)
+                        webServantExHost = null;
                     else
-                        myServiceHosts.Add(myHttpServiceHost);
+                        myServiceHosts.Add(webServantExHost);
                 }
                 catch { }
 
@@ -89,24 +89,24 @@ namespace SOLMEVIKConsoleHost
                 catch { }
 
                 // Only if we didn't found configuration file we try to contrsuct this service with defined HTTP base address.
-                if (myNetTcpServiceHost == null)
+                if (webServantHost == null)
                 {
-                    for (int i = 0; i < adrbase.Length; i++)
+                    for (int i = 0; i < baseAddresses.Length; i++)
                     {
-                        myNetTcpServiceHost = new ServiceHost(myWebServants[0], adrbase[i]);
-                        tracer.TraceEvent(TraceEventType.Information, 0, "Found service: {0}", myNetTcpServiceHost.BaseAddresses[0].ToString());
+                        webServantHost = new ServiceHost(myWebServants[0], baseAddresses[i]);
+                        tracer.TraceEvent(TraceEventType.Information, 0, "Found service: {0}", webServantHost.BaseAddresses[0].ToString());
 
-                        myServiceHosts.Add(myNetTcpServiceHost);
+                        myServiceHosts.Add(webServantHost);
                     }
                 }
-                if (myHttpServiceHost == null)
+                if (webServantExHost == null)
                 {
-                    for (int i = 0; i < adrbaseEx.Length; i++)
+                    for (int i = 0; i < baseAddressesEx.Length; i++)
                     {
-                        myHttpServiceHost = new ServiceHost(myWebServants[1], adrbaseEx[i]);
-                        tracer.TraceEvent(TraceEventType.Information, 0, "Found service: {0}", myHttpServiceHost.BaseAddresses[0].ToString());
+                        webServantExHost = new ServiceHost(myWebServants[1], baseAddressesEx[i]);
+                        tracer.TraceEvent(TraceEventType.Information, 0, "Found service: {0}", webServantExHost.BaseAddresses[0].ToString());
 
-                        myServiceHosts.Add(myHttpServiceHost);
+                        myServiceHosts.Add(webServantExHost);
                     }
                 }
 
