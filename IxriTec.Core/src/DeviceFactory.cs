@@ -71,9 +71,9 @@ namespace IxriTec.Core
 
             // Network drivers must receive an ip. A given port must parse as a long, otherwise
             // long.Parse throws.
-            bool isnet = typeof(INetDevice).IsAssignableFrom(type);
+            bool isNet = typeof(INetDevice).IsAssignableFrom(type);
 
-            if (isnet && ip == null)
+            if (isNet && ip == null)
             {
                 tracer.TraceInformation("DeviceFactory.GetDevice(...) error: Device is INetDevice and parameter IP is null");
                 return null;
@@ -82,7 +82,7 @@ namespace IxriTec.Core
             // The driver type needs a public parameterless constructor.
             IDevice device = Activator.CreateInstance(type) as IDevice;
 
-            if (isnet)
+            if (isNet)
             {
                 if (port != null)
                     (device as INetDevice).Connect(ip, long.Parse(port));

@@ -26,14 +26,10 @@ namespace IxriTec.Core
                     string data = "aaaaaaaaaaaaaaaaaaaaaaaaaaaaaaaa";
                     byte[] buffer = Encoding.ASCII.GetBytes(data);
 
-                    PingReply reply;
                     // Sends the 32-byte buffer with DontFragment set.
-                    reply = pingSender.Send(_ip, _timeout, buffer, options);
+                    PingReply reply = pingSender.Send(_ip, _timeout, buffer, options);
 
-                    if (reply.Status == IPStatus.Success)
-                        return true;
-                    
-                    return false;
+                    return reply.Status == IPStatus.Success;
                 }
             }
             catch
