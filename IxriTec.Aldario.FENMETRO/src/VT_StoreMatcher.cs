@@ -22,8 +22,8 @@ namespace IxriTec.Aldario.FENMETRO
         /// </summary>
         public bool Verify(string userId, string template)
         {
-            Fingerprints[] userFPrint = fpStore.GetUserFingerprints(userId);
-            foreach (Fingerprints fpPart in userFPrint)
+            Fingerprints[] userFingerprints = fpStore.GetUserFingerprints(userId);
+            foreach (Fingerprints fpPart in userFingerprints)
                 if (matcher.Identify(template, fpPart.Templates) != -1) return true;
             return false;
         }
@@ -34,8 +34,8 @@ namespace IxriTec.Aldario.FENMETRO
         /// </summary>
         public string Identify(string template)
         {
-            User[] allUserId = fpStore.GetUsers();
-            foreach (User user in allUserId)
+            User[] users = fpStore.GetUsers();
+            foreach (User user in users)
                 if (this.Verify(user.ID, template)) return user.ID;
             return null;
         }

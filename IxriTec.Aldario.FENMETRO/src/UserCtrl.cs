@@ -54,7 +54,7 @@ namespace IxriTec.Aldario.FENMETRO
                 user.Password = dr.IsDBNull(2) ? "" : dr.GetValue(2).ToString();
                 // A null or unparsable level becomes the enum value 0, with parse failures traced
                 // by GetSecurityLevel.
-                user.SecurityLevel = dr.IsDBNull(3) ? (User.SecurityLevels)0 : GetSecurityLevel(dr.GetValue(3).ToString());
+                user.SecurityLevel = dr.IsDBNull(3) ? User.SecurityLevels.USER : GetSecurityLevel(dr.GetValue(3).ToString());
                 // The flag is stored as an integer; null or unparsable text counts as disabled,
                 // any non-zero number as enabled.
                 user.Enabled = !dr.IsDBNull(4) && GetInt(dr.GetValue(4).ToString(), 0) != 0;
@@ -80,7 +80,7 @@ namespace IxriTec.Aldario.FENMETRO
                 user.Password = dr.IsDBNull(2) ? "" : dr.GetValue(2).ToString();
                 // GetString is used here where Get uses GetValue().ToString(), so a level stored
                 // as a number may throw here but parse there.
-                user.SecurityLevel = dr.IsDBNull(3) ? (User.SecurityLevels)0 : GetSecurityLevel(dr.GetString(3));
+                user.SecurityLevel = dr.IsDBNull(3) ? User.SecurityLevels.USER : GetSecurityLevel(dr.GetString(3));
                 user.Enabled = !dr.IsDBNull(4) && GetInt(dr.GetValue(4).ToString(), 0) != 0;
                 user.Card = dr.IsDBNull(5) ? "" : dr.GetValue(5).ToString();
 
@@ -172,7 +172,7 @@ namespace IxriTec.Aldario.FENMETRO
                 cmd = conn.CreateCommand();
                 // The schedule id is narrowed to int before binding, so values beyond int range
                 // wrap.
-                cmd.CommandText = string.Format("UPDATE user SET id_schedule = @id_schedule WHERE id = @id");
+                cmd.CommandText = "UPDATE user SET id_schedule = @id_schedule WHERE id = @id";
                 cmd.Parameters.AddWithValue("id_schedule", (int)_idSchedule);
                 cmd.Parameters.AddWithValue("id", _idUser);
                 // A missing user makes the update touch zero rows, which is raised as an error so
@@ -198,17 +198,17 @@ namespace IxriTec.Aldario.FENMETRO
             try
             {
                 cmd = conn.CreateCommand();
-                cmd.CommandText = string.Format("SELECT id_schedule FROM user WHERE id = @id");
+                cmd.CommandText = "SELECT id_schedule FROM user WHERE id = @id";
                 cmd.Parameters.AddWithValue("id", _idUser);
-                object dr = cmd.ExecuteScalar();
+                object value = cmd.ExecuteScalar();
                 // ExecuteScalar gives null when no row matches; a NULL column gives DBNull, whose
                 // text is empty.
-                if (dr == null || dr.ToString() == "")
+                if (value == null || value.ToString() == "")
                     return -1;
 
                 // The unboxing cast needs the column value to come back as a 64-bit integer; any
                 // other stored type throws and yields -1.
-                return (long)dr;
+                return (long)value;
 
             }
             catch (Exception ex)
@@ -261,11 +261,11 @@ namespace IxriTec.Aldario.FENMETRO
             catch (Exception ex)
             {
                 tracer.TraceEvent(TraceEventType.Error, 0, "Failed parsing {0} to a valid User.SecurityLevels value. Exception: {1}", text, ex.ToString());
-                return (User.SecurityLevels)0;
+                return User.SecurityLevels.USER;
             }
         }
 
-        private int GetInt(string text, int def)
+        private int GetInt(string text, int defaultValue)
         {
             try
             {
@@ -274,7 +274,7 @@ namespace IxriTec.Aldario.FENMETRO
             catch (Exception ex)
             {
                 tracer.TraceEvent(TraceEventType.Error, 0, "Failed parsing {0} to a valid int value. Exception: {1}", text, ex.ToString());
-                return def;
+                return defaultValue;
             }
         }
 

@@ -22,13 +22,13 @@ public class VirtualTerminal : IVT, ILoggerDevice
     public VirtualTerminal()
     {
         tracer.TraceInformation("VirtualTerminal.ctor: Calling...");
-        DeviceFactory devicefac = new DeviceFactory(
+        DeviceFactory deviceFactory = new DeviceFactory(
             Properties.Settings.Default.VTDrivers
             , new DeviceFactory.TypeMatch(MatchVTImpl)
             );
         // The constructor fails outright when the VTDrivers setting yields no IVTImpl type, before
         // any directory or database is touched.
-        if (devicefac.deviceTypeDic.Count == 0)
+        if (deviceFactory.deviceTypeDic.Count == 0)
         {
             tracer.TraceEvent(TraceEventType.Critical, 0, "VirtualTerminal.ctor: No detected any VTImpl configured.");
             throw new Exception("No detected any VTImpl configured.");
@@ -47,9 +47,9 @@ public class VirtualTerminal : IVT, ILoggerDevice
             // Windows permission step: skipped where the platform has no access control lists.
             try
             {
-                DirectorySecurity ds = Directory.GetAccessControl(Path.GetDirectoryName(path));
-                ds.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Write, AccessControlType.Allow));
-                Directory.SetAccessControl(Path.GetDirectoryName(path), ds);
+                DirectorySecurity directorySecurity = Directory.GetAccessControl(Path.GetDirectoryName(path));
+                directorySecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Write, AccessControlType.Allow));
+                Directory.SetAccessControl(Path.GetDirectoryName(path), directorySecurity);
             }
             catch (PlatformNotSupportedException) { }
         }
@@ -66,7 +66,7 @@ public class VirtualTerminal : IVT, ILoggerDevice
             newConn = new SQLiteConnection(
                 string.Format("Data Source={0};", path));
             newConn.Open();
-            if (!(newConn.State == System.Data.ConnectionState.Open))
+            if (newConn.State != System.Data.ConnectionState.Open)
                 throw new Exception("Can not open connection");
             // Create the schema if the DB is new
             if (dbNew)
@@ -81,9 +81,9 @@ public class VirtualTerminal : IVT, ILoggerDevice
                 // can update the settings.
                 try
                 {
-                    FileSecurity f = File.GetAccessControl(path);
-                    f.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Write, AccessControlType.Allow));
-                    File.SetAccessControl(path, f);
+                    FileSecurity fileSecurity = File.GetAccessControl(path);
+                    fileSecurity.AddAccessRule(new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null), FileSystemRights.Write, AccessControlType.Allow));
+                    File.SetAccessControl(path, fileSecurity);
                 }
                 catch (PlatformNotSupportedException) { }
             }
@@ -113,7 +113,7 @@ public class VirtualTerminal : IVT, ILoggerDevice
         }
         catch (Exception err)
         {
-            tracer.TraceEvent(TraceEventType.Critical, 0, "VirtualTerminal.ctor: Error while recovering VT info: " + err?.ToString());
+            tracer.TraceEvent(TraceEventType.Critical, 0, "VirtualTerminal.ctor: Error while recovering VT info: " + err.ToString());
             newConn.Close();
             throw new Exception("Error while recovering VT info");
         }
@@ -122,12 +122,12 @@ public class VirtualTerminal : IVT, ILoggerDevice
             if (info != null)
             {
                 // It has information
-                Type vtimpltype;
+                Type vtImplType;
                 // A stored driver that is no longer configured is not an error. It leaves impl
                 // null and falls through to the search below.
-                if (devicefac.deviceTypeDic.TryGetValue(info.driver, out vtimpltype))
+                if (deviceFactory.deviceTypeDic.TryGetValue(info.driver, out vtImplType))
                 {
-                    impl = CreateAndConfigure(vtimpltype, newConn, info);
+                    impl = CreateAndConfigure(vtImplType, newConn, info);
                     if (impl == null)
                         tracer.TraceInformation("VirtualTerminal.ctor: Current configuration (driver={0}) failed.", info.driver);
                 }
@@ -136,7 +136,7 @@ public class VirtualTerminal : IVT, ILoggerDevice
             {
                 // No info or info is wrong, trying with others
                 VTInfo newInfo = new VTInfo();
-                foreach (var vtimpl in devicefac.deviceTypeDic)
+                foreach (var vtimpl in deviceFactory.deviceTypeDic)
                 {
                     // The stored driver already failed above, so it is not tried a second time.
                     if (info != null && info.driver == vtimpl.Key)
@@ -227,12 +227,12 @@ public class VirtualTerminal : IVT, ILoggerDevice
         {
             // The lookup reads the Drivers setting, while the constructor reads VTDrivers. A model
             // must be listed in Drivers to be selectable here.
-            DeviceFactory devicefac = new DeviceFactory(
+            DeviceFactory deviceFactory = new DeviceFactory(
                 Properties.Settings.Default.Drivers
                 , new DeviceFactory.TypeMatch(MatchVTImpl)
                 );
             Type vtImplType;
-            if (!devicefac.deviceTypeDic.TryGetValue(model, out vtImplType))
+            if (!deviceFactory.deviceTypeDic.TryGetValue(model, out vtImplType))
             {
                 tracer.TraceEvent(TraceEventType.Error, 0, "Could not find a VTImpl for driver {0}.", model);
                 return false;

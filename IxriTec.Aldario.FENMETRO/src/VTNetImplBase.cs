@@ -10,7 +10,7 @@ namespace IxriTec.Aldario.FENMETRO
     {
         protected INetDevice netDevice;
 
-        #region Dipose
+        #region Dispose
         /// <summary>
         /// netDevice is disposed first, then the base devices; IsDisposed stops the whole sequence
         /// from running twice.

@@ -13,8 +13,8 @@ namespace IxriTec.Aldario.FENMETRO
     {
         UserCtrl userCtrl;
         FingerprintCtrl fpCtrl;
-        TemplateCtrl temCtrl;
-        private ScheduleCtrl schCtrl;
+        TemplateCtrl templateCtrl;
+        private ScheduleCtrl scheduleCtrl;
         /// <summary>
         /// The field initializer is always overwritten by the constructor argument.
         /// </summary>
@@ -24,8 +24,8 @@ namespace IxriTec.Aldario.FENMETRO
         {
             userCtrl = new UserCtrl(conn);
             fpCtrl = new FingerprintCtrl(conn);
-            temCtrl = new TemplateCtrl(conn);
-            schCtrl = new ScheduleCtrl(conn);
+            templateCtrl = new TemplateCtrl(conn);
+            scheduleCtrl = new ScheduleCtrl(conn);
             this.fpFormat = fpFormat;
         }
 
@@ -75,23 +75,23 @@ namespace IxriTec.Aldario.FENMETRO
 
         public Schedule[] GetSchedules()
         {
-           return schCtrl.GetAll();
+           return scheduleCtrl.GetAll();
         }
 
         public void CreateSchedule(Schedule _schedule)
         {
-            schCtrl.Create(_schedule);
+            scheduleCtrl.Create(_schedule);
         }
 
         public void DeleteSchedule(long _id)
         {
             // The id is narrowed to int; values outside the int range do not survive the cast.
-            schCtrl.Delete((int)_id);
+            scheduleCtrl.Delete((int)_id);
         }
 
         public void DeleteAllSchedules()
         {
-            schCtrl.DeleteAll();
+            scheduleCtrl.DeleteAll();
         }
 
         public void SetUserSchedule(string _idUser, long _idSchedule)
@@ -135,7 +135,7 @@ namespace IxriTec.Aldario.FENMETRO
 
         public int GetTemplatesCount()
         {
-            return temCtrl.GetCount();
+            return templateCtrl.GetCount();
         }
 
     }

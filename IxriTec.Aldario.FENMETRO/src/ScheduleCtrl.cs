@@ -203,7 +203,7 @@ namespace IxriTec.Aldario.FENMETRO
                 if (_schedule.Days.Length != 0 && idSD == -1)
                 {
 
-                    cmd.CommandText = string.Format("SELECT MAX(id) FROM scheduling_day");
+                    cmd.CommandText = "SELECT MAX(id) FROM scheduling_day";
                     object newId = cmd.ExecuteScalar();
                     // MAX over an empty table returns NULL, whose text is empty, so numbering then
                     // starts at 0.
@@ -217,10 +217,10 @@ namespace IxriTec.Aldario.FENMETRO
                 {
                     if (sd.Times.Length != 0 && idTS == -1)
                     {
-                        cmd.CommandText = string.Format("SELECT MAX(id) FROM time_segment");
+                        cmd.CommandText = "SELECT MAX(id) FROM time_segment";
                         object newId = cmd.ExecuteScalar();
                         if (newId.ToString() != "")
-                            idTS = int.Parse(cmd.ExecuteScalar().ToString()) + 1;
+                            idTS = int.Parse(newId.ToString()) + 1;
                         else
                             idTS = 0;
                     }
@@ -230,7 +230,7 @@ namespace IxriTec.Aldario.FENMETRO
                     // without clearing, so each insert sees parameters added by earlier ones.
                     foreach (TimeSegment ts in sd.Times)
                     {
-                        cmd.CommandText = string.Format("INSERT INTO time_segment(id, start, end) VALUES (@id, @start, @end)");
+                        cmd.CommandText = "INSERT INTO time_segment(id, start, end) VALUES (@id, @start, @end)";
                         cmd.Parameters.AddWithValue("id", idTS);
                         cmd.Parameters.AddWithValue("start", ts.StartTime);
                         cmd.Parameters.AddWithValue("end", ts.EndTime);
@@ -238,14 +238,14 @@ namespace IxriTec.Aldario.FENMETRO
                             throw new Exception("Error INSERT time_segment");
 
 
-                        cmd.CommandText = string.Format("INSERT INTO scheduling_day(id, day, id_TS) VALUES (@id, @day, @id_TS)");
+                        cmd.CommandText = "INSERT INTO scheduling_day(id, day, id_TS) VALUES (@id, @day, @id_TS)";
                         cmd.Parameters.AddWithValue("id", idSD);
                         cmd.Parameters.AddWithValue("day", sd.Day);
                         cmd.Parameters.AddWithValue("id_TS", idTS);
                         if (cmd.ExecuteNonQuery() != 1)
                             throw new Exception("Error INSERT scheduling_day");
 
-                        cmd.CommandText = string.Format("INSERT INTO schedule(id, name, id_SD) VALUES (@id, @name, @id_SD)");
+                        cmd.CommandText = "INSERT INTO schedule(id, name, id_SD) VALUES (@id, @name, @id_SD)";
                         cmd.Parameters.AddWithValue("id", _schedule.ID);
                         cmd.Parameters.AddWithValue("name", _schedule.Name);
                         cmd.Parameters.AddWithValue("id_SD", idSD);
