@@ -41,9 +41,9 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.DP
         newTrace.TraceInformation("VTImplDP.Configure: Creating storage device...");
         // One object serves as both store and matcher, so matching reads the same users and
         // templates that storage writes.
-        DP_StoreDevice lDevice = new DP_StoreDevice(this.conn, newInfo);
-        this.storeDevice = lDevice;
-        this.matcherUsingDevice = lDevice;
+        DP_StoreDevice dpStoreDevice = new DP_StoreDevice(this.conn, newInfo);
+        this.storeDevice = dpStoreDevice;
+        this.matcherUsingDevice = dpStoreDevice;
 
         newTrace.TraceInformation("VTImplDP.Configure: Creating USB scanner...");
         this.scanDevice = new ScannerDevice();
@@ -55,11 +55,11 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.DP
         newTrace.TraceInformation("VTImplDP.Configure: End configuration");
         return true;
       }
-      catch (Exception lExc)
+      catch (Exception ex)
       {
         // Any exception, including from the base call, is logged and turned into a false return
         // instead of being rethrown.
-        newTrace.TraceEvent(TraceEventType.Error, 0, "VTImplDP.Configure({0}) error: {1}", newInfo.driver, lExc.ToString());
+        newTrace.TraceEvent(TraceEventType.Error, 0, "VTImplDP.Configure({0}) error: {1}", newInfo.driver, ex.ToString());
         return false;
       }
     }
@@ -202,8 +202,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.DP
     public string Identify(string template)
     {
       // Passes through whatever the store matcher returns when no user matches.
-      string lResult = storeMatcher.Identify(template);
-      return lResult;
+      return storeMatcher.Identify(template);
     }
   }
 

@@ -13,35 +13,35 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.DP
 
     public static void Main()
     {
-      Test1();
+      TestScanning();
       Console.ReadKey();
     }
 
 
-    private static void Test1()
+    private static void TestScanning()
     {
       SQLiteConnection conn;
-      VTInfo lvinfo;
+      VTInfo vtInfo;
       try
       {
         // The virtual terminal's own database, as its first start created it.
         conn = new SQLiteConnection(string.Format("Data Source={0};FailIfMissing=True;", Path.Combine(
           Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "calraRix\\Data", "vt.db")));
         conn.Open();
-        lvinfo = new VTInfo();
-        lvinfo.driver = "dp";
+        vtInfo = new VTInfo();
+        vtInfo.driver = "dp";
       }
-      catch (Exception lExc)
+      catch (Exception ex)
       {
-        Console.WriteLine("Error while creating implementation parameters: {0}", lExc.ToString());
+        Console.WriteLine("Error while creating implementation parameters: {0}", ex.ToString());
         return;
       }
 
-      VTImplDP lvtImpl = new VTImplDP();
-      if (!lvtImpl.Configure(conn, lvinfo))
+      VTImplDP vtImpl = new VTImplDP();
+      if (!vtImpl.Configure(conn, vtInfo))
       {
         Console.WriteLine("Fail to configure");
-        lvtImpl.Dispose();
+        vtImpl.Dispose();
         conn.Close();
         return;
       }
@@ -50,24 +50,24 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.DP
       // Starts at zero with a maximum of one, so WaitOne blocks until the first scan event; a
       // second Release before the wait consumes it would throw SemaphoreFullException.
       semCaptured = new System.Threading.Semaphore(0, 1);
-      lvtImpl.Scanned += new ScanEventHandler(ScanDevice_Scanned);
-      lvtImpl.StartScan(ScanMode.Verification);
+      vtImpl.Scanned += new ScanEventHandler(ScanDevice_Scanned);
+      vtImpl.StartScan(ScanMode.Verification);
       // Blocks with no timeout, so the test hangs if no finger is scanned.
       semCaptured.WaitOne();
-      string ltemplate = lvtImpl.GetLastTemplate();
+      string template = vtImpl.GetLastTemplate();
       // The template is read before cancelling the scan, while the captured result is still held.
-      lvtImpl.CancelScan();
+      vtImpl.CancelScan();
       // A new delegate over the same static method compares equal, so this removes the handler
       // added earlier.
-      lvtImpl.Scanned -= new ScanEventHandler(ScanDevice_Scanned);
-      Console.WriteLine("Template: {0}", ltemplate);
-      lvtImpl.Dispose();
+      vtImpl.Scanned -= new ScanEventHandler(ScanDevice_Scanned);
+      Console.WriteLine("Template: {0}", template);
+      vtImpl.Dispose();
     }
 
     private static void ScanDevice_Scanned(IScannerDevice scanner, string userId)
     {
       Console.WriteLine("Scanned");
-      // Runs on the scanner's thread and wakes the main thread waiting in Test1.
+      // Runs on the scanner's thread and wakes the main thread waiting in TestScanning.
       semCaptured.Release();
     }
 
