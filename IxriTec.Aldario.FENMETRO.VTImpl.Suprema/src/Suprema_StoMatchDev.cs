@@ -316,8 +316,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 			for (int i = 0; i < _user.Length; i++) CreateUser(_user[i], _fingers[i]);
 		}
 		public bool DeleteUser(string _id) {
-			if (!dicUsers.ContainsKey(_id)) return false;
-			return true;
+			return dicUsers.ContainsKey(_id);
 		}
 		public bool DeleteAllUsers() {
 			dicUsers.Clear();
@@ -389,12 +388,12 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 			}
 
 			//Convert the verified template
-			var verBase64Temp = Convert.FromBase64String(verStrTemp);
+			var verTemplate = Convert.FromBase64String(verStrTemp);
 
 			//Verify!
 			int security = 0;  //Security Level
 			int matchedIndex;
-			var sts = matcher.Identify(verBase64Temp, verBase64Temp.Length, arrTemps, arrSizes, arrTemps.Length, security, out matchedIndex);
+			var sts = matcher.Identify(verTemplate, verTemplate.Length, arrTemps, arrSizes, arrTemps.Length, security, out matchedIndex);
 
 			return sts == SUPREMA.UFM_STATUS.OK;
 		}
@@ -402,14 +401,14 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 			string retID = null;
 
 			//Convert the verified template
-			var temp1 = Convert.FromBase64String(verStrTemp);
+			var verTemplate = Convert.FromBase64String(verStrTemp);
 
 			//Call Identify
 			int security = 0;
 			int matchedIndex;
 			// The matched slot is mapped back to its owner through the slot-to-user map. The
 			// result is null when the status is not OK.
-			var sts = matcher.Identify(temp1, temp1.Length, arrTemplates.Items, arrTemplates.Sizes, arrTemplates.Count, security, out matchedIndex);
+			var sts = matcher.Identify(verTemplate, verTemplate.Length, arrTemplates.Items, arrTemplates.Sizes, arrTemplates.Count, security, out matchedIndex);
 			if (sts == SUPREMA.UFM_STATUS.OK) retID = arrTemplates.GetUserInfo(matchedIndex).user.ID;
 
 			return retID;
@@ -643,12 +642,12 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 		public bool Verify(string userId, string verStrTemp) {
 
 			//Convert the verified template
-			var verBase64Temp = Convert.FromBase64String(verStrTemp);
+			var verTemplate = Convert.FromBase64String(verStrTemp);
 
 			//Verify!
 			int security = 0;  //Security Level
 			int matchedIndex;
-			var sts = matcher.Identify(verBase64Temp, verBase64Temp.Length, arrTemplates.Items, arrTemplates.Sizes, arrTemplates.Count, security, out matchedIndex);
+			var sts = matcher.Identify(verTemplate, verTemplate.Length, arrTemplates.Items, arrTemplates.Sizes, arrTemplates.Count, security, out matchedIndex);
 
 			return sts == SUPREMA.UFM_STATUS.OK && arrTemplates.GetUserID(matchedIndex) == userId;
 		}
@@ -656,12 +655,12 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 			if (verStrTemp == null) return null;
 
 			//Convert the verified template
-			var verBase64Temp = Convert.FromBase64String(verStrTemp);
+			var verTemplate = Convert.FromBase64String(verStrTemp);
 
 			//Call Identify
 			int security = 0;
 			int matchedIndex;
-			var sts = matcher.IdentifyMT(verBase64Temp, verBase64Temp.Length, arrTemplates.Items, arrTemplates.Sizes, arrTemplates.Count, security, out matchedIndex);
+			var sts = matcher.IdentifyMT(verTemplate, verTemplate.Length, arrTemplates.Items, arrTemplates.Sizes, arrTemplates.Count, security, out matchedIndex);
 			return sts == SUPREMA.UFM_STATUS.OK ? arrTemplates.GetUserID(matchedIndex) : null;
 		}
 

@@ -30,7 +30,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 			int ret = -1;
 
 			//Convert the verified template
-			var temp1= Convert.FromBase64String(templateToIdentify);
+			var template = Convert.FromBase64String(templateToIdentify);
 
 			//Convert each record
 			var arrTempsDB = new byte[templateDB.Length][];
@@ -43,7 +43,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.Suprema {
 			//Call Identify
 			int security = 0;
 			int matchedIndex;
-			SUPREMA.UFM_STATUS sts = matcher.Identify(temp1, temp1.Length, arrTempsDB, arrTempSizes, arrTempsDB.Length, security, out matchedIndex);
+			SUPREMA.UFM_STATUS sts = matcher.Identify(template, template.Length, arrTempsDB, arrTempSizes, arrTempsDB.Length, security, out matchedIndex);
 			if (sts == SUPREMA.UFM_STATUS.OK) ret = matchedIndex;
 
 			return ret;
