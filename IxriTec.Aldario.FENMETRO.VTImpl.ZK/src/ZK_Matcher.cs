@@ -15,9 +15,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
 
       // The stored template goes by ref because the engine may update it; regChanged reports that,
       // but the flag and any change are discarded.
-      bool result = engine.VerFingerFromStr(ref template2, template1, false, ref regChanged);
-
-      return result;
+      return engine.VerFingerFromStr(ref template2, template1, false, ref regChanged);
     }
 
     /// <summary>

@@ -16,37 +16,37 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
   [DriverName("zk.usb")]
   internal class VTImplZK_USB : VTImplBase {
     protected override bool ConfigureBase(SQLiteConnection newConn, VTInfo newInfo) {
-      var sourse = new TraceSource("IxriTecAldario_FENMETRO_VTImplZK");
+      var tracer = new TraceSource("IxriTecAldario_FENMETRO_VTImplZK");
 
       try {
-        sourse.TraceInformation("VTImplZK_USB.Configure: Setting values {0}...", newInfo.driver);
+        tracer.TraceInformation("VTImplZK_USB.Configure: Setting values {0}...", newInfo.driver);
         this.conn = newConn;
         this.info = newInfo;
 
-        sourse.TraceInformation("VTImplZK_USB.Configure: Creating USB scanner...");
+        tracer.TraceInformation("VTImplZK_USB.Configure: Creating USB scanner...");
         this.scanDevice = new ZK_ScanDevice();
 
         // The storage device must share this engine so that stored templates and scanned ones are
         // handled by the same engine instance.
         var engine   = (scanDevice as ZK_ScanDevice).ZK_Engine;
 
-        sourse.TraceInformation("VTImplZK_USB.Configure: Creating storage device...");
+        tracer.TraceInformation("VTImplZK_USB.Configure: Creating storage device...");
         var storeDev = new ZK_StoMatchDev_VTDB(
           conn: this.conn,
           engine: engine);
 
         this.storeDevice = storeDev;
-        sourse.TraceInformation("VTImplZK_USB.Configure: Setting matcher...");
+        tracer.TraceInformation("VTImplZK_USB.Configure: Setting matcher...");
         this.matcherUsingDevice = storeDev;
 
         // Base configuration runs only after conn, info and the devices are set, so it sees the
         // final values.
         base.ConfigureBase(newConn, newInfo);
-        sourse.TraceInformation("VTImplZK_USB.Configure: End configuring");
+        tracer.TraceInformation("VTImplZK_USB.Configure: End configuring");
         return true;
       }
       catch (Exception ex) {
-        sourse.TraceEvent(TraceEventType.Error, 0, "VTImplZK_USB.Configure: Exception: {0}", ex.ToString());
+        tracer.TraceEvent(TraceEventType.Error, 0, "VTImplZK_USB.Configure: Exception: {0}", ex.ToString());
         return false;
       }
     }

@@ -15,12 +15,12 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
     /// </summary>
     public class ZK_StoMatchDev_VTDB : IStoreDevice, IMatcherUsingDevice, IVT_DBChangesObserver, IObserver, IDisposable
     {
-        private ZK_Database zkDatabse;
+        private ZK_Database zkDatabase;
         private VT_StoreDevice vtStore;
 
         /// <summary>
         /// Maps each cache id to its owner; dicTempIDsByUserID holds the reverse. Every id from
-        /// zkDatabse.Add goes into both, and the id 0 entry is in neither.
+        /// zkDatabase.Add goes into both, and the id 0 entry is in neither.
         /// </summary>
         private Dictionary<int, string> dicUserIDByTempID;
 
@@ -36,7 +36,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         /// <param name="engine">ZK Engine</param>
         public ZK_StoMatchDev_VTDB(SQLiteConnection conn, ZKFPEngX engine)
         {
-            zkDatabse = new ZK_Database(engine);
+            zkDatabase = new ZK_Database(engine);
             vtStore = new VT_StoreDevice(conn, FingerprintFormat.ZK);
             // The maps must exist before Synchronize fills them.
             this.dicUserIDByTempID = new Dictionary<int, string>();
@@ -47,7 +47,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
 
             //添加指纹发生变化时自动重新录入数据库
             dbChangesNotifier = new VT_DBChangesNotifier(conn);
-            dbChangesNotifier.Attach((IVT_DBChangesObserver)this);
+            dbChangesNotifier.Attach(this);
         }
 
         /// <summary>
@@ -65,11 +65,11 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         {
             if (this.disposed)
                 return;
-            if (zkDatabse != null)
-                zkDatabse.Dispose();
+            if (zkDatabase != null)
+                zkDatabase.Dispose();
             if (dbChangesNotifier != null)
             {
-                dbChangesNotifier.Detach((IVT_DBChangesObserver)this);
+                dbChangesNotifier.Detach(this);
                 dbChangesNotifier.Dispose();
             }
             disposed = true;
@@ -96,9 +96,9 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
                 if (fg.Templates == null) { continue; }
                 foreach (string strTmp in fg.Templates)
                 {
-                    int zkId = zkDatabse.Add(strTmp);
+                    int zkId = zkDatabase.Add(strTmp);
                     // Add throws on a duplicate key. Ids stay unique until Clear, and
-                    // DeleteAllUsers clears the maps together with the cache. If zkDatabse.Add
+                    // DeleteAllUsers clears the maps together with the cache. If zkDatabase.Add
                     // throws, templates already added for this user stay recorded.
                     dicUserIDByTempID.Add(zkId, userID);
                     if (!dicTempIDsByUserID.ContainsKey(userID))
@@ -174,7 +174,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
             foreach (int id in zkIds)
             {
                 dicUserIDByTempID.Remove(id);
-                zkDatabse.Remove(id);
+                zkDatabase.Remove(id);
             }
         }
         /// <summary>
@@ -185,7 +185,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         {
             // Clearing the cache restarts ids at 1, so both maps must be cleared with it or new
             // ids would collide with old keys.
-            zkDatabse.Clear();//Delete ZK fp data
+            zkDatabase.Clear();//Delete ZK fp data
             dbChangesNotifier.Stop();
             try { vtStore.DeleteAllUsers(); }//Delete user fingerdata
             finally { dbChangesNotifier.Start(); }
@@ -322,7 +322,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         {
             // Matching runs against the whole cache, then the owner of the matched id is compared
             // with userId using case-sensitive ordinal equality.
-            int verFPMatched = zkDatabse.Identify(verStrTemp);
+            int verFPMatched = zkDatabase.Identify(verStrTemp);
             if (verFPMatched == -1)
                 return false;
             // Ids with no owner, such as the id 0 entry, count as no match.
@@ -339,7 +339,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         /// <returns>User id found or null if not found</returns>
         public string Identify(string verStrTemp)
         {
-            int verFPMatched = zkDatabse.Identify(verStrTemp);
+            int verFPMatched = zkDatabase.Identify(verStrTemp);
             if (verFPMatched == -1)
                 return null;
 

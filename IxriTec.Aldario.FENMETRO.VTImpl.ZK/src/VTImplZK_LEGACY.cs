@@ -17,61 +17,61 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
   internal class VTImplZK_LEGACY : VTImplBase {
 
     protected override bool ConfigureBase(SQLiteConnection newConn, VTInfo newInfo) {
-      var sourse = new TraceSource("IxriTecAldario_FENMETRO_VTImplZK");
+      var tracer = new TraceSource("IxriTecAldario_FENMETRO_VTImplZK");
 
       try {
-        sourse.TraceInformation("VTImplZK_LEGACY.Configure: Setting values {0}...", newInfo.driver);
+        tracer.TraceInformation("VTImplZK_LEGACY.Configure: Setting values {0}...", newInfo.driver);
         this.conn  = newConn;
         this.info  = newInfo;
 
-        sourse.TraceInformation("VTImplZK_LEGACY.Configure: Creating a local scanner...");
+        tracer.TraceInformation("VTImplZK_LEGACY.Configure: Creating a local scanner...");
         // This local scanner is created only for its engine; it is never assigned as the scan
         // device.
-        var ZK_localScanDevice = new ZK_ScanDevice();
+        var localScanDevice = new ZK_ScanDevice();
 
-        var engine  = ZK_localScanDevice.ZK_Engine;
+        var engine  = localScanDevice.ZK_Engine;
 
-        sourse.TraceInformation("VTImplZK_LEGACY.Configure: Creating a remote scanner...");
-        var ZK_remoteScanDevice = new IxriTec.Aldario.ZK.FAC.ZKLDriver();
+        tracer.TraceInformation("VTImplZK_LEGACY.Configure: Creating a remote scanner...");
+        var remoteScanDevice = new IxriTec.Aldario.ZK.FAC.ZKLDriver();
 
-        sourse.TraceInformation("VTImplZK_LEGACY.Configure: Connecting to remote device (ip={0}, port={1})...", info.ip, info.port);
+        tracer.TraceInformation("VTImplZK_LEGACY.Configure: Connecting to remote device (ip={0}, port={1})...", info.ip, info.port);
 
         // A port of zero means none was configured, so the single-argument Connect overload is
         // used.
         if (info.port == 0) {
-          ZK_remoteScanDevice.Connect(info.ip);
+          remoteScanDevice.Connect(info.ip);
         }
         else {
-          ZK_remoteScanDevice.Connect(info.ip, info.port);
+          remoteScanDevice.Connect(info.ip, info.port);
         }
 
         // Scans come from the remote terminal, not the local USB scanner.
-        this.scanDevice = ZK_remoteScanDevice;
+        this.scanDevice = remoteScanDevice;
 
-        sourse.TraceInformation("VTImplZK_LEGACY.Configure: Creating storage device...");
+        tracer.TraceInformation("VTImplZK_LEGACY.Configure: Creating storage device...");
         var storeDev = new ZK_StoMatchDev_VTDB(
           conn: this.conn,
           engine: engine);
 
         this.storeDevice = storeDev;
 
-        sourse.TraceInformation("VTImplZK_LEGACY.Configure: Setting matcher...");
+        tracer.TraceInformation("VTImplZK_LEGACY.Configure: Setting matcher...");
         this.matcherUsingDevice = storeDev;
 
-        sourse.TraceInformation("VTImplZK_LEGACY.Configure: Creating display and logger devices...");
+        tracer.TraceInformation("VTImplZK_LEGACY.Configure: Creating display and logger devices...");
 
-        sourse.TraceInformation("VTImplZK_LEGACY.Configure: Configuring matcherOnDevice...");
+        tracer.TraceInformation("VTImplZK_LEGACY.Configure: Configuring matcherOnDevice...");
         // The terminal object also serves as the on-device matcher, next to the in-memory matcher
         // set above.
-        this.matcherOnDevice = ZK_remoteScanDevice;
+        this.matcherOnDevice = remoteScanDevice;
 
         // Base configuration runs last so it sees every device assigned above.
         base.ConfigureBase(newConn, newInfo);
-        sourse.TraceInformation("VTImplZK_LEGACY.Configure: End configuring");
+        tracer.TraceInformation("VTImplZK_LEGACY.Configure: End configuring");
         return true;
       }
       catch (Exception ex) {
-        sourse.TraceEvent(TraceEventType.Error, 0, "VTImplZK_LEGACY.Configure: Exception: {0}", ex.ToString());
+        tracer.TraceEvent(TraceEventType.Error, 0, "VTImplZK_LEGACY.Configure: Exception: {0}", ex.ToString());
         return false;
       }
     }

@@ -18,7 +18,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         private int removedFPs;
         private bool disposed;
         //Used to select the FP engine version
-        private string fPEngineVersion = "10";
+        private string fpEngineVersion = "10";
 
         /// <summary>
         /// Creates a new FP DB
@@ -27,7 +27,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
         public ZK_Database(ZKFPEngX engine)
         {
             this.engine = engine;
-            engine.FPEngineVersion = fPEngineVersion;
+            engine.FPEngineVersion = fpEngineVersion;
             this.dbHandle = engine.CreateFPCacheDB();
             // An entry is put at id 0 before any real template, so ids handed out by Add start at
             // 1 and a real template never gets 0.
@@ -136,8 +136,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK
                 int checkEnrollIdx = 0;
                 // The engine's result is returned as is; callers map it to a user through their
                 // own id dictionaries.
-                int nIdentify = engine.IdentificationFromStrInFPCacheDB(dbHandle, verStrTemp, ref checkFP, ref checkEnrollIdx);
-                return nIdentify;
+                return engine.IdentificationFromStrInFPCacheDB(dbHandle, verStrTemp, ref checkFP, ref checkEnrollIdx);
             }
             catch
             {

@@ -6,7 +6,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
   using ZKFPEngXControl;
 
   internal partial class ZK_StoMatchDev : IStoreDevice, IDevice, IMatcherUsingDevice {
-    private ZK_Database zkDatabse;
+    private ZK_Database zkDatabase;
     private ZK_Matcher zkMatcher;
 
     /// <summary>
@@ -18,7 +18,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
     private Dictionary<string, List<int>> dicTempIDsByUserID;
 
     public ZK_StoMatchDev(ZKFPEngX engine) {
-      zkDatabse = new ZK_Database(engine);
+      zkDatabase = new ZK_Database(engine);
       zkMatcher = new ZK_Matcher(engine);
 
       dicUsers          = new Dictionary<string, UserInfo>();
@@ -27,7 +27,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
     }
 
     ~ZK_StoMatchDev() {
-      zkDatabse.Dispose();
+      zkDatabase.Dispose();
     }
 
     private class UserInfo {
@@ -53,7 +53,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
         foreach (var template in finger.Templates) {
           // The ID returned by the engine database is what Identify later returns, so it has to
           // map back to this user.
-          int id = zkDatabse.Add(template);
+          int id = zkDatabase.Add(template);
 
           dicUserByTempID.Add(id, userInfo);
 
@@ -97,14 +97,14 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
       foreach (var id in idsTemp) {
         dicUserByTempID.Remove(id);
 
-        zkDatabse.Remove(id);
+        zkDatabase.Remove(id);
       }
 
       return true;
     }
 
     public bool DeleteAllUsers() {
-      zkDatabse.Clear();
+      zkDatabase.Clear();
       dicUsers.Clear();
       dicUserByTempID.Clear();
       dicTempIDsByUserID.Clear();
@@ -157,7 +157,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
     }
 
     public int GetTemplatesCount() {
-      return zkDatabse.Count;
+      return zkDatabase.Count;
     }
 
     public int GetTemplatesCapacity() {
@@ -183,7 +183,7 @@ namespace IxriTec.Aldario.FENMETRO.VTImpl.ZK {
     }
 
     public string Identify(string verStrTemp) {
-      int id = zkDatabse.Identify(verStrTemp);
+      int id = zkDatabase.Identify(verStrTemp);
 
       if (id == -1) {
         return null;
