@@ -173,7 +173,7 @@ namespace DalbeNix
 
 				this.fileName = fileName;
 
-				if (File.Exists(fileName) == false)
+				if (!File.Exists(fileName))
 				{
 					// Create and initialize new database if it does not exist
 					SQLiteConnection connection = new SQLiteConnection("Version=3;New=True;Compress=False;Data Source=" + fileName);
@@ -240,8 +240,7 @@ namespace DalbeNix
 					cmd.Parameters["id_device"].Value = _id_device;
 
 
-					int lastNum_Event = Convert.ToInt32(cmd.ExecuteScalar()) + 1;
-					return lastNum_Event;
+					return Convert.ToInt32(cmd.ExecuteScalar()) + 1;
 				}
 				catch
 				{
@@ -419,7 +418,7 @@ namespace DalbeNix
 				cmd.Parameters.Add("identify", System.Data.DbType.Int32);
 				cmd.Parameters["identify"].Value = _rt_event.Identify;
 				cmd.Parameters.Add("success", System.Data.DbType.Int32);
-				cmd.Parameters["success"].Value = _rt_event.Success; ;
+				cmd.Parameters["success"].Value = _rt_event.Success;
 				cmd.Parameters.Add("workcode", System.Data.DbType.Int32);
 				cmd.Parameters["workcode"].Value = _rt_event.Workcode;
 				cmd.Parameters.Add("time", System.Data.DbType.String);
@@ -759,7 +758,7 @@ namespace DalbeNix
 			Int32.TryParse(TelveMex.Properties.Settings.Default.ReconnectTime, out reconnectTime);
 
 			string dataPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "calraRix\\Data");
-			if(Directory.Exists(dataPath)==false)
+			if(!Directory.Exists(dataPath))
 			{ 
 				Directory.CreateDirectory(dataPath);
 				// Windows permission step: skipped where the platform has no access control lists.
@@ -847,7 +846,7 @@ namespace DalbeNix
 						0,
 						1
 						);
-					if (database.Rt_devices.Contains(rt) == false)
+					if (!database.Rt_devices.Contains(rt))
 					{
 
 						database.Add_Device(rt);
@@ -887,8 +886,7 @@ namespace DalbeNix
         {
             tracer.TraceInformation("GetSupremaDeviceIPs(): Calling...");
 
-			string[] _ips = GetDevice<IUtilityDevice>("driver=suprema").DetectDevicesIPs();
-			return _ips;
+			return GetDevice<IUtilityDevice>("driver=suprema").DetectDevicesIPs();
         }
 
         public int IsAlive(RemoteDevice _device)
@@ -941,7 +939,7 @@ namespace DalbeNix
 						0,
 						0
 						);
-					if (database.Rt_devices.Contains(rt) == false)
+					if (!database.Rt_devices.Contains(rt))
 					{
 
 						database.Add_Device(rt);
@@ -1509,33 +1507,33 @@ namespace DalbeNix
                     case ScanResult.None:
                         if (_scanner.IsRunning())
                         {
-                            if (_scanner.GetMode() == ScanMode.Verification) return 1;
-                            return 100;
+                            if (_scanner.GetMode() == ScanMode.Verification) return (int)OldScanState.ScanningForVerification;
+                            return (int)OldScanState.ScanningForEnrollment;
                         }
-                        return -1;
+                        return (int)OldScanState.Idle;
                     case ScanResult.Success:
-                        if (_scanner.GetMode() == ScanMode.Verification) return 0;
-                        return 11;
+                        if (_scanner.GetMode() == ScanMode.Verification) return (int)OldScanState.Scan4VerSuccess;
+                        return (int)OldScanState.Scan4EnrSuccess;
                     case ScanResult.Enroll1:
-                        if (_scanner.GetMode() == ScanMode.Enrollment) return 101;
-                        return -1;
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return (int)OldScanState.Enroll1;
+                        return (int)OldScanState.Idle;
                     case ScanResult.Enroll2:
-                        if (_scanner.GetMode() == ScanMode.Enrollment) return 102;
-                        return -1;
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return (int)OldScanState.Enroll2;
+                        return (int)OldScanState.Idle;
                     case ScanResult.Enroll3:
-                        if (_scanner.GetMode() == ScanMode.Enrollment) return 103;
-                        return -1;
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return (int)OldScanState.Enroll3;
+                        return (int)OldScanState.Idle;
                     case ScanResult.SaveAndContinue:
-                        if (_scanner.GetMode() == ScanMode.Enrollment) return 200;
-                        return -1;
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return (int)OldScanState.SaveAndContinue;
+                        return (int)OldScanState.Idle;
                     case ScanResult.SaveAndContinue1:
-                        if (_scanner.GetMode() == ScanMode.Enrollment) return 201;
-                        return -1;
+                        if (_scanner.GetMode() == ScanMode.Enrollment) return (int)OldScanState.SaveAndContinue1;
+                        return (int)OldScanState.Idle;
                     case ScanResult.Identify:
-                        if (_scanner.GetMode() == ScanMode.Identify) return 12;
-                        return -1;
+                        if (_scanner.GetMode() == ScanMode.Identify) return (int)OldScanState.Identify;
+                        return (int)OldScanState.Idle;
                     default:
-                        return 4;
+                        return (int)OldScanState.ScanError;
                 }
             }
             catch (Exception e)

@@ -214,13 +214,12 @@ namespace DalbeNix
             switch (notif)
             {
                 case Notification.ClientRecordChange:
-                    NotificationService.ServantBase<Notification, IWebClient>.ClientChangeInfo p = 
-                        args as NotificationService.ServantBase<Notification, IWebClient>.ClientChangeInfo;
+                    ClientChangeInfo changeInfo = args as ClientChangeInfo;
 
                     // Only detaches change the device maps here. Attaches are recorded later, when
                     // the client first calls GetDevice.
-                    if (p.ChangeType == NotificationService.ClientChangeType.Detach)
-                        ProcessClientDetach(p.ClientInfo, p.Notifications);
+                    if (changeInfo.ChangeType == NotificationService.ClientChangeType.Detach)
+                        ProcessClientDetach(changeInfo.ClientInfo, changeInfo.Notifications);
 
                     break;
 

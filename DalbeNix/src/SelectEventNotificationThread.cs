@@ -28,7 +28,7 @@ namespace DalbeNix
         private Boolean stopThread;
 
         // Display queue: each scanner with the details of its event
-        private Queue<Tuple<IScannerDevice, String, Int32, DateTime, Boolean>> displayQueue;
+        private Queue<Tuple<IScannerDevice, String, Int32, DateTime, Boolean>> eventsQueue;
         private Boolean disposed;
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace DalbeNix
         {
             this.tracer = tracer;
             this.eventHandler = eventHandler;
-            this.displayQueue = new Queue<Tuple<IScannerDevice, String, Int32, DateTime, Boolean>>();
+            this.eventsQueue = new Queue<Tuple<IScannerDevice, String, Int32, DateTime, Boolean>>();
             this.stopThread = false;
             // Starts at zero so the worker blocks until the first Notify. The maximum of
             // Int32.MaxValue lets Release be called once per item without a practical limit.
@@ -65,9 +65,9 @@ namespace DalbeNix
                 tracer.TraceInformation("SelectEventNotificationThread.Notify: Enqueuing notification...");
                 // Notify and Run are on different threads, and Queue is not thread-safe, so every
                 // access locks the queue instance.
-                lock (this.displayQueue)
+                lock (this.eventsQueue)
                 {
-                    this.displayQueue.Enqueue(Tuple.Create(scanner, idUser, workCode, time, success));
+                    this.eventsQueue.Enqueue(Tuple.Create(scanner, idUser, workCode, time, success));
                 }
 
                 // Release semaphore
@@ -142,9 +142,9 @@ namespace DalbeNix
 
                     // Dequeue display
                     Tuple<IScannerDevice, String, Int32, DateTime, Boolean> item;
-                    lock (this.displayQueue)
+                    lock (this.eventsQueue)
                     {
-                        item = this.displayQueue.Dequeue();
+                        item = this.eventsQueue.Dequeue();
                     }
 
                     tracer.TraceInformation("SelectEventNotificationThread.Run: Scanner reference dequeued. Calling event handler(time={0})...",
@@ -174,8 +174,8 @@ namespace DalbeNix
             this.semaphore.Close();
             this.semaphore = null;
             this.thread = null;
-            this.displayQueue.Clear();
-            this.displayQueue = null;
+            this.eventsQueue.Clear();
+            this.eventsQueue = null;
 
             this.disposed = true;
 

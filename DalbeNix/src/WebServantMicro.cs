@@ -77,10 +77,10 @@ namespace DalbeNix
 
 
             bool deviceCanIdent = scanner is IMatcherUsingDevice;
-            bool sucessScan = (scanner.GetLastResult() == ScanResult.Success);
+            bool successScan = (scanner.GetLastResult() == ScanResult.Success);
             bool validTmpl = (scanner.GetLastTemplate() != null);
-            tracer.TraceInformation("WebServantMicro.ProcessScanNotification: deviceCanMatch={0}, successScan={1}, validTemplate={2}...", deviceCanIdent, sucessScan, validTmpl);
-            if (deviceCanIdent && sucessScan && validTmpl)
+            tracer.TraceInformation("WebServantMicro.ProcessScanNotification: deviceCanMatch={0}, successScan={1}, validTemplate={2}...", deviceCanIdent, successScan, validTmpl);
+            if (deviceCanIdent && successScan && validTmpl)
             {
                 string newUserId = (scanner as IMatcherUsingDevice).Identify(scanner.GetLastTemplate());
                 tracer.TraceInformation("WebServantMicro.ProcessScanNotification: userID={0}, notifying client...", newUserId);
@@ -223,7 +223,7 @@ namespace DalbeNix
 
                 bool cached;
                 lock (devicesAccess)
-                    cached = deviceIds.ContainsKey((IDevice)device);
+                    cached = deviceIds.ContainsKey(device);
                 if (device is IDisposable && !cached)
                     (device as IDisposable).Dispose();
             }
