@@ -10,7 +10,7 @@ namespace Tests
         {
             Touch.Fresh();
             string lockFile = Path.Combine(Touch.Dir, "service.lock");
-            Host.Run("mono-service", "-l:" + lockFile, Path.Combine(Host.Repo, "014_SOLMEVIKWindowsService/bin/Debug/net48/SOLMEVIKWindowsService.exe")).WaitForExit();
+            Host.Run("mono-service", "-l:" + lockFile, Path.Combine(Host.Repo, "SOLMEVIKWindowsService/bin/Debug/net48/SOLMEVIKWindowsService.exe")).WaitForExit();
             Touch.WaitFor(() => Host.Listening(8888) && Host.Listening(8889) && Host.Listening(8890) && Host.Listening(4649), 30000);
             Assert.Equal(1, Host.Client().IsAlive(Host.Client().GetRemoteDevice("driver=vtlite")));
 

@@ -11,7 +11,7 @@ namespace SOLMEVIKWindowsService
     class WebSocket
     {
         private TraceSource tracer = new TraceSource("SOLMEVIKWindowsService");
-        private WebSocketServer wssv = null;
+        private WebSocketServer webSocketServer = null;
         private Monitoring monitoring = null;
 
         //-------------------------------------------------------------------------------------------------------------
@@ -19,16 +19,16 @@ namespace SOLMEVIKWindowsService
         {
             tracer.TraceInformation("WebSocket.StartWebSocket");
 
-            wssv = new WebSocketServer(4649);
+            webSocketServer = new WebSocketServer(4649);
 
-            wssv.AddWebSocketService<Monitoring>("/Monitoring");
+            webSocketServer.AddWebSocketService<Monitoring>("/Monitoring");
 
-            wssv.Start();
+            webSocketServer.Start();
 
-            if (wssv.IsListening)
+            if (webSocketServer.IsListening)
             {
-                tracer.TraceEvent(TraceEventType.Information, 0, "Listening on Port {0}, and providing WebSocket services:", wssv.Port);
-                foreach (var path in wssv.WebSocketServices.Paths)
+                tracer.TraceEvent(TraceEventType.Information, 0, "Listening on Port {0}, and providing WebSocket services:", webSocketServer.Port);
+                foreach (var path in webSocketServer.WebSocketServices.Paths)
                     tracer.TraceEvent(TraceEventType.Information, 0, "- {0}", path);
             }
         }
@@ -38,10 +38,10 @@ namespace SOLMEVIKWindowsService
         {
             tracer.TraceInformation("WebSocket.StopWebSocket");
 
-            if (wssv != null)
+            if (webSocketServer != null)
             {
-                wssv.Stop();
-                wssv = null;
+                webSocketServer.Stop();
+                webSocketServer = null;
             }
         }
     }

@@ -27,78 +27,78 @@ namespace SOLMEVIKWindowsService
             {
                 Close();
 
-                List<IPAddress> localEndPoint = new List<IPAddress>(Dns.GetHostAddresses(Dns.GetHostName()));
-                if (IPAddress.Loopback != null) localEndPoint.Add(IPAddress.Loopback);
+                List<IPAddress> localAddresses = new List<IPAddress>(Dns.GetHostAddresses(Dns.GetHostName()));
+                if (IPAddress.Loopback != null) localAddresses.Add(IPAddress.Loopback);
 
-                const string SERVICE_TEST = "TelveMex";
-                const string SERVICE_TEST_EX = "TelveMexEx";
+                const string SERVICE_PATH = "TelveMex";
+                const string SERVICE_PATH_EX = "TelveMexEx";
 
-                localEndPoint.RemoveAll(i => i.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork);
+                localAddresses.RemoveAll(i => i.AddressFamily != System.Net.Sockets.AddressFamily.InterNetwork);
 
 
-                Uri[] baseAddresses = new Uri[localEndPoint.Count];
-                for (int i = 0; i < localEndPoint.Count; i++)
+                Uri[] baseAddresses = new Uri[localAddresses.Count];
+                for (int i = 0; i < localAddresses.Count; i++)
                 {
-                    baseAddresses[i] = new Uri(string.Format("http://{0}:8888/{1}", localEndPoint[i], SERVICE_TEST));
+                    baseAddresses[i] = new Uri(string.Format("http://{0}:8888/{1}", localAddresses[i], SERVICE_PATH));
                 }
 
-                Uri[] baseAddressesEx = new Uri[localEndPoint.Count];
-                for (int i = 0; i < localEndPoint.Count; i++)
+                Uri[] baseAddressesEx = new Uri[localAddresses.Count];
+                for (int i = 0; i < localAddresses.Count; i++)
                 {
-                    baseAddressesEx[i] = new Uri(string.Format("http://{0}:8888/{1}", localEndPoint[i], SERVICE_TEST_EX));
+                    baseAddressesEx[i] = new Uri(string.Format("http://{0}:8888/{1}", localAddresses[i], SERVICE_PATH_EX));
                 }
 
-                object[] serviceTypes = { Activator.CreateInstance<DalbeNix.WebServant>(), Activator.CreateInstance<DalbeNix.WebServantEx>(), Activator.CreateInstance<DalbeNix.WebServantMicro>() };
+                object[] webServants = { Activator.CreateInstance<DalbeNix.WebServant>(), Activator.CreateInstance<DalbeNix.WebServantEx>(), Activator.CreateInstance<DalbeNix.WebServantMicro>() };
 
                 myServiceHosts = new List<ServiceHost>();
 
-                ServiceHost template = null;
-                ServiceHost templateEx = null;
+                ServiceHost webServantHost = null;
+                ServiceHost webServantExHost = null;
 
                 // A host is kept only when the configuration file gives it endpoints.
                 try
                 {
-                    template = new ServiceHost(serviceTypes[0]);
-                    if (template.Description.Endpoints.Count == 0)
-                        template = null;
+                    webServantHost = new ServiceHost(webServants[0]);
+                    if (webServantHost.Description.Endpoints.Count == 0)
+                        webServantHost = null;
                     else
-                        myServiceHosts.Add(template);
+                        myServiceHosts.Add(webServantHost);
                 }
                 catch { }
                 try
                 {
-                    templateEx = new ServiceHost(serviceTypes[1]);
-                    if (templateEx.Description.Endpoints.Count == 0)
-                        templateEx = null;
+                    webServantExHost = new ServiceHost(webServants[1]);
+                    if (webServantExHost.Description.Endpoints.Count == 0)
+                        webServantExHost = null;
                     else
-                        myServiceHosts.Add(templateEx);
+                        myServiceHosts.Add(webServantExHost);
                 }
                 catch { }
 
                 // The micro service has its endpoint in the configuration file only.
                 try
                 {
-                    myServiceHosts.Add(new ServiceHost(serviceTypes[2]));
+                    myServiceHosts.Add(new ServiceHost(webServants[2]));
                 }
                 catch { }
 
-                if (template == null)
+                if (webServantHost == null)
                 {
                     for (int i = 0; i < baseAddresses.Length; i++)
                     {
-                        template = new ServiceHost(serviceTypes[0], baseAddresses[i]);
-                        tracer.TraceEvent(TraceEventType.Information, 0, "Found service: {0}", template.BaseAddresses[0].ToString());
-                        myServiceHosts.Add(template);
+                        webServantHost = new ServiceHost(webServants[0], baseAddresses[i]);
+                        tracer.TraceEvent(TraceEventType.Information, 0, "Found service: {0}", webServantHost.BaseAddresses[0].ToString());
+                        myServiceHosts.Add(webServantHost);
                     }
                 }
 
-                if (templateEx == null)
+                if (webServantExHost == null)
                 {
                     for (int i = 0; i < baseAddressesEx.Length; i++)
                     {
-                        templateEx = new ServiceHost(serviceTypes[1], baseAddressesEx[i]);
-                        tracer.TraceEvent(TraceEventType.Information, 0, "Found service: {0}", templateEx.BaseAddresses[0].ToString());
-                        myServiceHosts.Add(templateEx);
+                        webServantExHost = new ServiceHost(webServants[1], baseAddressesEx[i]);
+                        tracer.TraceEvent(TraceEventType.Information, 0, "Found service: {0}", webServantExHost.BaseAddresses[0].ToString());
+                        myServiceHosts.Add(webServantExHost);
                     }
                 }
 
