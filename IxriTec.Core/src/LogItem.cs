@@ -4,8 +4,8 @@ using System.Runtime.Serialization;
 namespace IxriTec.Core
 {
     /// <summary>
-    /// One log entry. Wire names follow the property names, not the fields; for example, code is
-    /// sent as WorkCode. Renaming a property therefore changes the format.
+    /// One log entry. Wire names follow the property names, not the fields, so renaming a
+    /// property changes the format.
     /// </summary>
     [DataContract]
     public struct LogItem
@@ -13,7 +13,7 @@ namespace IxriTec.Core
         private string idUser;
         private int log;
         private DateTime time;
-        private int code;
+        private int workCode;
         private bool access;
 
         [DataMember]
@@ -40,8 +40,8 @@ namespace IxriTec.Core
         [DataMember]
         public int WorkCode
         {
-            get { return this.code; }
-            set { this.code = value; }
+            get { return this.workCode; }
+            set { this.workCode = value; }
         }
 
         [DataMember]
