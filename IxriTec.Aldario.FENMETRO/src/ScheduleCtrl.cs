@@ -44,7 +44,7 @@ namespace IxriTec.Aldario.FENMETRO
 
             SQLiteDataReader dr = cmd.ExecuteReader();
             Schedule schedule = new Schedule();
-            List<SchedulingDay> ListOfDays = new List<SchedulingDay>();
+            List<SchedulingDay> listOfDays = new List<SchedulingDay>();
             SchedulingDay onlyDay = new SchedulingDay();
             List<TimeSegment> listOfTimesSegment = new List<TimeSegment>();
             TimeSegment timeSegment = new TimeSegment();
@@ -61,7 +61,7 @@ namespace IxriTec.Aldario.FENMETRO
                         if (idCurrSD != -1)
                         {
                             onlyDay.Times = listOfTimesSegment.ToArray();
-                            ListOfDays.Add(onlyDay);
+                            listOfDays.Add(onlyDay);
                             listOfTimesSegment = new List<TimeSegment>();
                         }
                         onlyDay.Day = int.Parse(dr["day"].ToString());
@@ -79,8 +79,8 @@ namespace IxriTec.Aldario.FENMETRO
             // The last open day is added after the loop with its segments; with no rows this still
             // adds one default day.
             onlyDay.Times = listOfTimesSegment.ToArray();
-            ListOfDays.Add(onlyDay);
-            schedule.Days = ListOfDays.ToArray();
+            listOfDays.Add(onlyDay);
+            schedule.Days = listOfDays.ToArray();
             return schedule;
         }
 
@@ -94,7 +94,7 @@ namespace IxriTec.Aldario.FENMETRO
             SQLiteCommand cmd = null;
             SQLiteDataReader dr = null;
 
-            List<Schedule> ListOfSchedule = new List<Schedule>();
+            List<Schedule> listOfSchedules = new List<Schedule>();
             try
             {
                 cmd = conn.CreateCommand();
@@ -105,7 +105,7 @@ namespace IxriTec.Aldario.FENMETRO
                 dr = cmd.ExecuteReader();
 
                 Schedule schedule = new Schedule();
-                List<SchedulingDay> ListOfDays = new List<SchedulingDay>();
+                List<SchedulingDay> listOfDays = new List<SchedulingDay>();
                 SchedulingDay onlyDay = new SchedulingDay();
                 List<TimeSegment> listOfTimesSegment = new List<TimeSegment>();
                 TimeSegment timeSegment = new TimeSegment();
@@ -123,10 +123,10 @@ namespace IxriTec.Aldario.FENMETRO
                         if (idCurrS != -1)
                         {
                             onlyDay.Times = listOfTimesSegment.ToArray();
-                            ListOfDays.Add(onlyDay);
-                            schedule.Days = ListOfDays.ToArray();
-                            ListOfSchedule.Add(schedule);
-                            ListOfDays = new List<SchedulingDay>();
+                            listOfDays.Add(onlyDay);
+                            schedule.Days = listOfDays.ToArray();
+                            listOfSchedules.Add(schedule);
+                            listOfDays = new List<SchedulingDay>();
                             listOfTimesSegment = new List<TimeSegment>();
                         }
                         schedule.ID = int.Parse(dr["id"].ToString());
@@ -143,7 +143,7 @@ namespace IxriTec.Aldario.FENMETRO
                         if (idCurrSD != -1)
                         {
                             onlyDay.Times = listOfTimesSegment.ToArray();
-                            ListOfDays.Add(onlyDay);
+                            listOfDays.Add(onlyDay);
                             listOfTimesSegment = new List<TimeSegment>();
                         }
                         onlyDay.Day = int.Parse(dr["day"].ToString());
@@ -159,9 +159,9 @@ namespace IxriTec.Aldario.FENMETRO
                 if (idCurrS != -1)
                 {
                     onlyDay.Times = listOfTimesSegment.ToArray();
-                    ListOfDays.Add(onlyDay);
-                    schedule.Days = ListOfDays.ToArray();
-                    ListOfSchedule.Add(schedule);
+                    listOfDays.Add(onlyDay);
+                    schedule.Days = listOfDays.ToArray();
+                    listOfSchedules.Add(schedule);
                 }
                 dr.Close();
 
@@ -179,7 +179,7 @@ namespace IxriTec.Aldario.FENMETRO
 
 
 
-            return ListOfSchedule.ToArray();
+            return listOfSchedules.ToArray();
         }
 
         /// <summary>

@@ -29,13 +29,13 @@ namespace IxriTec.Aldario.FENMETRO
         [DataMember]
         public byte[] UserImage;
 
-        public VTUser(int vt_id, string user_id, string dptm, string msg, int dur, byte[] user_image)
+        public VTUser(int vt_id, string user_id, string departament, string message, int duration, byte[] user_image)
         {
             VTerID = vt_id;
             UserID = user_id;
-            Departament = dptm;
-            Message = msg;
-            Duration = dur;
+            Departament = departament;
+            Message = message;
+            Duration = duration;
             UserImage = user_image;
         }
 
